@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Arcade
+{
+    public static class Logger
+    {
+
+        [Flags]
+        public enum FILTER
+        {
+            NONE = 0x00,
+            EVENT = 0x01,
+            MAIN = 0x02,
+            DRAWING = 0x04,
+            WINDOW = 0x08,
+            FILES = 0x10,
+            MISC = 0x20,
+            ERROR = 0x40,
+            GAMES = 0x80,
+
+            /// <summary>
+            /// Covers all eight category bits.
+            /// </summary>
+            ALL = 0xFF
+        }
+
+        public static FILTER Filter = FILTER.NONE;
+
+        static Action<string> loggingMethod;
+
+        static bool busy = false;
+        public static bool Busy {
+            // Polling Busy keeps the fast 10 ms pace going even if a tick has just slowed the
+            // timer.
+            get {
+                //This is here so that while Busy is polled, the messages are continually being processed.
+                if(busy)
+                    logRefreshTimer.Change(10, 10);
+
+                return busy;
+            }
+            set {
+                busy = value;
+            }
+        }
+
+        static bool detailed = false;
+        public static bool Detailed { get { return detailed; } set { detailed = value;} }
+
+        static Queue<string> messages = new Queue<string>();
+        static bool newMessages = false;
+
+        //Saving the outputs until they are needed is much faster than communicating with the log window every time.
+        //Can otherwise bring down the frame rate
+
+        static Timer logRefreshTimer = new Timer((d) => { logNextMessage(); }, null, 500, 100);
+
+        static Semaphore messagesLock = new Semaphore(1, 1);
+
+
+        public static Action<string> LoggingMethod { set { loggingMethod = value; } }
+
+        public static void Log(String message, FILTER filter = FILTER.MISC, bool detailed = false)
+        {
+            // With no categories enabled, Log returns before taking the lock or building a string.
+            if (Filter == FILTER.NONE)
+                return;
+
+            if (detailed && !Detailed)
+                return;
+            
+            if (loggingMethod != null && (filter & Filter) != FILTER.NONE)
+            {
+                try 
+                {
+                    try
+                    {
+                        // Log and the timer callback run on different threads, so every queue
+                        // access goes through this one-slot semaphore.
+                        messagesLock.WaitOne();
+
+                        string fileline = "";
+                        if ((filter & FILTER.ERROR) != FILTER.NONE)
+                        {
+                            // Frame 1 is the method that called Log; the line number comes out as
+                            // 0 when no debug symbols are available.
+                            StackFrame sf = new StackFrame(1, true);
+                            fileline = "(" + sf.GetFileLineNumber().ToString() + " - " + sf.GetMethod().ToString() + ")";
+                        }
+
+                        messages.Enqueue("[" + DateTime.Now + "]" + filter.ToString() + ": " + message + fileline);
+                        Busy = true;
+                    }
+                    finally { messagesLock.Release(); }
+                }
+                catch(Exception e)
+                {
+                    Console.WriteLine("Exception when trying to send the message to the target logging method: " + e.Message);
+                }
+            }
+        }
+
+        private static void logNextMessage()
+        {
+            try
+            {
+                messagesLock.WaitOne();
+
+                if(messages.Count > 0)
+                {
+                    newMessages = true;
+                    loggingMethod(messages.Dequeue());
+                    // While messages remain, the timer is pulled forward to 10 ms so the queue
+                    // drains one message per tick instead of one per 100 ms.
+                    logRefreshTimer.Change(10, 10);
+                }
+
+                if(messages.Count <= 0)
+                {
+                    if (newMessages)
+                    {
+                        loggingMethod("-------------------");
+                        newMessages = false;
+                    }
+                    Busy = false;
+                    // Once the queue is empty, ticks slow to once a second; a separator is written
+                    // only after a batch, not on every idle tick.
+                    logRefreshTimer.Change(1200, 1000);
+                }
+            }
+            finally { messagesLock.Release(); }
+        }
+
+        public static void stop()
+        {
+            try
+            {
+                messagesLock.WaitOne();
+
+                // Disables the timer; taking the lock first waits for any delivery already under
+                // way.
+                logRefreshTimer.Change(-1, -1);
+            }
+            finally { messagesLock.Release(); }
+        }
+
+    }
+}
