@@ -1,5 +1,4 @@
 using System.Drawing;
-using DxWindow;
 
 namespace Arcade
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
-using Common.Helpers;
 using SlimDX;
 using SlimDX.Direct2D;
 using SlimDX.DirectWrite;

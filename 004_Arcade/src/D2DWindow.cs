@@ -13,9 +13,6 @@ using SlimDX.Windows;
 using SlimDX.DirectWrite;
 using SlimDX.Direct3D11;
 
-using Common.Helpers;
-using Common.Hooks;
-using Common.MarshalObj;
 
 
 namespace Arcade

@@ -12,7 +12,6 @@ using FontWeight=SlimDX.DirectWrite.FontWeight;
 using AlphaMode=SlimDX.Direct2D.AlphaMode;
 
 using System.Diagnostics;
-using Common.Helpers;
 
 namespace Arcade
 {
@@ -48,7 +47,7 @@ namespace Arcade
 			                            	};
 
 			// BgraSupport is needed for Direct2D to draw on surfaces of a Direct3D 11 device.
-			Device.CreateWithSwapChain(DriverType.Hardware, DeviceCreationFlags.BgraSupport, desc, out device, out swapChain);
+			SlimDX.Direct3D11.Device.CreateWithSwapChain(DriverType.Hardware, DeviceCreationFlags.BgraSupport, desc, out device, out swapChain);
 			Surface backBuffer = Surface.FromSwapChain(swapChain, 0);
 
 			// An Unknown format takes the back buffer's own format; Ignore treats the surface as

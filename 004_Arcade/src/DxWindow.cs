@@ -13,7 +13,6 @@ using AlphaMode=SlimDX.Direct2D.AlphaMode;
 using FontWeight=SlimDX.DirectWrite.FontWeight;
 using System.Threading;
 using System.Timers;
-using Common.Helpers;
 
 
 
@@ -27,7 +26,7 @@ namespace Arcade
 	{
 		private bool Running = true;
 
-		private Device device;
+		private SlimDX.Direct3D11.Device device;
 		private SwapChain swapChain;
 		private SwapChainDescription swapChainDescription;
 		private Viewport mainViewport;
@@ -60,7 +59,7 @@ namespace Arcade
 			                       		SwapEffect = SwapEffect.Discard
 			                       	};
 
-			Device.CreateWithSwapChain(DriverType.Hardware, DeviceCreationFlags.Debug, swapChainDescription, out device, out swapChain);
+			SlimDX.Direct3D11.Device.CreateWithSwapChain(DriverType.Hardware, DeviceCreationFlags.Debug, swapChainDescription, out device, out swapChain);
 			// Turns off DXGI's default Alt+Enter fullscreen toggle for this window.
 			swapChain.GetParent<SlimDX.DXGI.Factory>().SetWindowAssociation(Handle, WindowAssociationFlags.IgnoreAltEnter);
 

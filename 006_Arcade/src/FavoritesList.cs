@@ -1,4 +1,4 @@
-using ManagedFiles;
+using static Arcade.ManagedFiles;
 using System;
 using System.Collections.Generic;
 using System.Linq;

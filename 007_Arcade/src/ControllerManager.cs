@@ -483,6 +483,23 @@ namespace Arcade
             return result;
         }
 
+        /// <summary>
+        /// Records each index whose value differs, with its current value; true when any did.
+        /// </summary>
+        private static bool stateValuesChanged<T>(T[] previous, T[] current, Dictionary<int, T> changedValues)
+        {
+            bool changed = false;
+            for (int i = 0; i < current.Length; i++)
+            {
+                if (i >= previous.Length || !EqualityComparer<T>.Default.Equals(previous[i], current[i]))
+                {
+                    changedValues[i] = current[i];
+                    changed = true;
+                }
+            }
+            return changed;
+        }
+
         private void OnJoystickStateChanged(ControllerInputEventArgs joystickEventArgs)
         {
             if (ControllerStateChanged != null)

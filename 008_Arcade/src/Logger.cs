@@ -20,11 +20,13 @@ namespace Arcade
             MISC = 0x20,
             ERROR = 0x40,
             GAMES = 0x80,
+            ARCADE = 0x100, ASSERTS = 0x200, ATTENTION = 0x400, CONSOLE = 0x800, CONTROLLERS = 0x1000, CONTROLLERS_PLUS = 0x2000, CRITICAL = 0x4000, DATA_PROCESS = 0x8000,
+            DEBUG = 0x10000, IMPORTANT = 0x20000, INFO = 0x40000, MSG = 0x80000, SHOW = 0x100000, STEP_EXIT = 0x200000, TRACE = 0x400000, WARNING = 0x800000,
 
             /// <summary>
-            /// Covers all eight category bits.
+            /// Covers every category bit.
             /// </summary>
-            ALL = 0xFF
+            ALL = 0xFFFFFF
         }
 
         public static FILTER Filter = FILTER.NONE;

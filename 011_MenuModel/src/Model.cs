@@ -103,13 +103,13 @@ namespace MenuModel
 
             foreach (var listEntry in this.listEntries.Values)
             {
-                Logger.Log(listEntry.Title, Logger.FILTER.Debug);
+                Logger.Log(listEntry.Title, Logger.FILTER.DEBUG);
 
                 // Assumes every stored entry has a GameList; AddListEntry and both create paths
                 // only store entries with one.
                 foreach (var gameEntry in listEntry.GameList.GameEntries)
                 {
-                    Logger.Log("  " + gameEntry.Title, Logger.FILTER.Debug);
+                    Logger.Log("  " + gameEntry.Title, Logger.FILTER.DEBUG);
                 }
             }
         }

@@ -20,7 +20,7 @@ namespace MenuModel
             }
             catch
             {
-                Logger.Log($"Could not load file {fileName}", Logger.FILTER.Error);
+                Logger.Log($"Could not load file {fileName}", Logger.FILTER.ERROR);
             }
         }
 
@@ -32,7 +32,7 @@ namespace MenuModel
                 ParseXDocument(doc, model);
             } catch
             {
-                Logger.Log($"Could not load menu string", Logger.FILTER.Error);
+                Logger.Log($"Could not load menu string", Logger.FILTER.ERROR);
             }
         }
 

@@ -1,5 +1,4 @@
-using Logger;
-using ManagedFiles;
+using static Arcade.ManagedFiles;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

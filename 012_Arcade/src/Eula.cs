@@ -1,5 +1,3 @@
-using Input;
-using Logger;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -98,7 +96,7 @@ namespace Arcade
             if (result == null)
                 return;
 
-            Logger.Logger.Log("User response to EULA: " + result.Result);
+            Logger.Log("User response to EULA: " + result.Result);
 
             switch (result.Result)
             {
@@ -140,7 +138,7 @@ namespace Arcade
             // accepted.
             unregisterInputs();
 
-            Logger.Logger.Log("User has agreed to EULA");
+            Logger.Log("User has agreed to EULA");
             if (Agreed != null)
                 Agreed(this, EventArgs.Empty);
         }

@@ -1,4 +1,3 @@
-using IODevices;
 
 using System;
 using System.Collections.Generic;

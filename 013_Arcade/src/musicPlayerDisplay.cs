@@ -1,11 +1,9 @@
-using DxWindow;
 using MusicPlayer;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Threading;
-using Utilities;
 using System.IO;
 
 

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System;
-using Utility;
 using System.IO;
 using System.Threading;
 

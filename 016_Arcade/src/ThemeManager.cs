@@ -5,7 +5,6 @@ namespace Arcade
     using System.Drawing;
     using System.IO;
     using System.Linq;
-    using ManagedFiles;
 
     /// <summary>
     /// Holds every loaded theme by key. The default theme is added before any file is read, so

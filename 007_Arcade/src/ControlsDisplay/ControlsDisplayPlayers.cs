@@ -1,11 +1,8 @@
-using Arcade.Theme;
-using Arcade.Theme.DirectX;
 using SlimDX.Direct3D9;
 using SlimDX;
 using System.Drawing;
 using Microsoft.Win32;
 using Arcade;
-using Arcade.Data;
 namespace Arcade.ControlsDisplay
 {
 	/// <summary>

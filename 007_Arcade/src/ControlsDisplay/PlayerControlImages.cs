@@ -43,7 +43,8 @@ namespace Arcade.ControlsDisplay
 			SHOULDER_BUTTON,
 			L1,
 			R1,
-			NONE
+			NONE,
+			Start, Start2, Button3, Button5, Button6
 		}
 		private struct ButtonColorValue
 		{

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Text;
-using Arcade.UserConfiguration;
 using DxSupport;
 using Arcade.DxSupport;
 

@@ -1,6 +1,5 @@
 using System.Drawing.Imaging;
 
-using ArcadeLauncherPlugin;
 
 namespace Arcade.ControlsDisplay
 {
