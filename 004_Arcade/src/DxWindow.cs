@@ -82,7 +82,7 @@ namespace Arcade
 
 			// The path is relative to the working directory, and it is loaded after the timer has
 			// already started.
-			this.bitmapTexture = Texture2D.FromFile(this.device, "backgrounds\\menuBackground1024x768.png");
+			this.bitmapTexture = Texture2D.FromFile(this.device, "backgrounds/menuBackground1024x768.png");
 		}
 
 		public void Render(object state)

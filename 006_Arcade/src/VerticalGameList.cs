@@ -633,8 +633,8 @@ namespace Arcade
         float drawnPosition;
         public VerticalGameList()
         {
-            this.subMenuImageIn = "icons\\subMenuIn.png";
-            this.subMenuImageOut = "icons\\subMenuOut.png";
+            this.subMenuImageIn = "icons/subMenuIn.png";
+            this.subMenuImageOut = "icons/subMenuOut.png";
             // Recomputes position every 30 units of HighResTimer, independent of the step timer.
             this.updateAnimationsTimer = new HighResTimer(30);
             this.updateAnimationsTimer.Elapsed += this.animateMenu;
@@ -1064,13 +1064,13 @@ namespace Arcade
             float iconsWidth = 0;
             if (favorite)
             {
-                D2DDraw.drawBitmap("icons\\favorite.png", new RectangleF(x + entryHeight / 2, y + entryHeight / 2 - this.FontSize / 2, this.FontSize, this.FontSize), 1);
+                D2DDraw.drawBitmap("icons/favorite.png", new RectangleF(x + entryHeight / 2, y + entryHeight / 2 - this.FontSize / 2, this.FontSize, this.FontSize), 1);
                 iconsWidth += this.FontSize;
             }
             if (deleting)
             {
 
-                D2DDraw.drawBitmap("icons\\delete.png", new RectangleF(x + entryHeight / 2 + iconsWidth, y + entryHeight / 2 - this.FontSize / 2, this.FontSize, this.FontSize), 1);
+                D2DDraw.drawBitmap("icons/delete.png", new RectangleF(x + entryHeight / 2 + iconsWidth, y + entryHeight / 2 - this.FontSize / 2, this.FontSize, this.FontSize), 1);
                 iconsWidth += this.FontSize;
             }
 

@@ -271,7 +271,7 @@ namespace Arcade
 						string gameName = Path.GetFileNameWithoutExtension(game["fileName"]);
 						// Files are named after the rom file, so two roms with the same name but
 						// different extensions overwrite each other.
-						storeKnownGame(knownGamesPath + "\\" + gameName + ".ini", game);
+						storeKnownGame(knownGamesPath + "/" + gameName + ".ini", game);
 					}
 				}
 				catch (Exception ex)

@@ -25,7 +25,7 @@ namespace Arcade
             if (currentSelection > 0 && currentSelection < this.selections.Count)
                 selectionIndex = currentSelection;
 
-            mainElement = DxVisualElement.fromFile("themes\\window.xml");
+            mainElement = DxVisualElement.fromFile("themes/window.xml");
             // The title is wrapped in quotes so the expression evaluator reads it as a string
             // literal.
             mainElement?.setFormula("text", "'" + this.title + "'");
@@ -34,7 +34,7 @@ namespace Arcade
 
         public void addSelectionVisual(string text, int index)
         {
-            DxVisualElement selection = DxVisualElement.fromFile("themes\\selection.xml", parent: mainElement);
+            DxVisualElement selection = DxVisualElement.fromFile("themes/selection.xml", parent: mainElement);
             selection.setFormula("text", "'" + text + "'");
             selection.setFormula("index", index.ToString());
 

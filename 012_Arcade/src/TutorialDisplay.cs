@@ -67,34 +67,34 @@ namespace Arcade
             BorderColor = Color.Gray;
             BackgroundColor = Color.FromArgb(255, 20, 20, 20);
 
-            addImage("quickTips\\startFrame.png");
+            addImage("quickTips/startFrame.png");
 
             if (!replay)
             {
-                addImage("quickTips\\upDown.gif");
-                addImage("quickTips\\right.gif");
-                addImage("quickTips\\left.gif");
-                addImage("quickTips\\trackball.gif");
-                addImage("quickTips\\select.gif");
-                addImage("quickTips\\playerStart.gif");
-                addImage("quickTips\\pinballs.gif");
-                addImage("quickTips\\exit1.gif");
-                addImage("quickTips\\exit2.gif");
-                addImage("quickTips\\config.gif");
+                addImage("quickTips/upDown.gif");
+                addImage("quickTips/right.gif");
+                addImage("quickTips/left.gif");
+                addImage("quickTips/trackball.gif");
+                addImage("quickTips/select.gif");
+                addImage("quickTips/playerStart.gif");
+                addImage("quickTips/pinballs.gif");
+                addImage("quickTips/exit1.gif");
+                addImage("quickTips/exit2.gif");
+                addImage("quickTips/config.gif");
             }
             else
             {
-                addImage("quickTips\\controller\\upDown.gif");
-                addImage("quickTips\\controller\\button4.gif");
-                addImage("quickTips\\controller\\button5.gif");
-                addImage("quickTips\\controller\\start.gif");
-                addImage("quickTips\\controller\\credits.gif");
-                addImage("quickTips\\controller\\holdExit.gif");
-                addImage("quickTips\\controller\\settings.gif");
-                addImage("quickTips\\controller\\music.gif");
-                addImage("quickTips\\controller\\keyboardMouse.gif");
+                addImage("quickTips/controller/upDown.gif");
+                addImage("quickTips/controller/button4.gif");
+                addImage("quickTips/controller/button5.gif");
+                addImage("quickTips/controller/start.gif");
+                addImage("quickTips/controller/credits.gif");
+                addImage("quickTips/controller/holdExit.gif");
+                addImage("quickTips/controller/settings.gif");
+                addImage("quickTips/controller/music.gif");
+                addImage("quickTips/controller/keyboardMouse.gif");
             }
-            addImage("quickTips\\endFrame.png");
+            addImage("quickTips/endFrame.png");
 
             // Loads the first image. The input handlers are registered only after this, so a
             // button press cannot advance before the first image is shown.
@@ -425,7 +425,7 @@ namespace Arcade
 
             // The header graphic is scaled to fit the bounds while keeping its aspect ratio. It is
             // drawn last so it sits on top of the tip image.
-            RectangleF displayBound = new RectangleF(this.Location, D2DDraw.bitmapSize("quickTips\\quickTips.png"));
+            RectangleF displayBound = new RectangleF(this.Location, D2DDraw.bitmapSize("quickTips/quickTips.png"));
             float wRatio = bounds.Width / displayBound.Width;
             float hRatio = bounds.Height / displayBound.Height;
             float scale = Math.Min(wRatio, hRatio);
@@ -469,7 +469,7 @@ namespace Arcade
                 }
             });
 
-            RectangleF displayBound2 = new RectangleF(this.Location, D2DDraw.bitmapSize("quickTips\\pressAnyButton.gif"));
+            RectangleF displayBound2 = new RectangleF(this.Location, D2DDraw.bitmapSize("quickTips/pressAnyButton.gif"));
             // The prompt fits within half of the bounds, is centred horizontally and rests on the
             // bottom edge.
             wRatio = bounds.Width / displayBound2.Width * 0.5f;
@@ -481,10 +481,10 @@ namespace Arcade
             displayBound2.X += (bounds.Width - displayBound2.Width) / 2f;
             displayBound2.Y = this.Location.Y + this.Size.Height - displayBound2.Height;
 
-            D2DDraw.drawBitmap("quickTips\\pressAnyButton.gif", displayBound2);
+            D2DDraw.drawBitmap("quickTips/pressAnyButton.gif", displayBound2);
 
             //draw the top level of the image
-            D2DDraw.drawBitmap("quickTips\\quickTips.png", displayBound);
+            D2DDraw.drawBitmap("quickTips/quickTips.png", displayBound);
         }
 
         public float Depth { get; set; }

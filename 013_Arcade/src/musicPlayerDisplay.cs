@@ -21,7 +21,7 @@ namespace Arcade
         private float _fontScaler = 15;
         private float radius, borderWidth;
 
-        private string instructionalImage = @"controls\musicPlayerInstructions.gif";
+        private string instructionalImage = @"controls/musicPlayerInstructions.gif";
         private HighResTimer frameChange = new HighResTimer(20);
 
         private Bitmap animatedBuffer = null;
@@ -78,11 +78,11 @@ namespace Arcade
             // starts the frame timer in the non-controller case.
             if (controller)
             {
-                instructionalImage = @"controls\mp3TronsmartLocked.png";
+                instructionalImage = @"controls/mp3TronsmartLocked.png";
             }
             else
             {
-                instructionalImage = @"controls\lockedMusicPlayerInstructions.gif";
+                instructionalImage = @"controls/lockedMusicPlayerInstructions.gif";
             }
 
             // This is subscribed before any image load. The handler checks for a null buffer, so

@@ -103,7 +103,7 @@ namespace Arcade
             newTheme.BorderThickness = 2f;
             newTheme.SelectedGameBorderThickness = 2f;
 
-            newTheme.BackgroundImagesFolder = @"backgrounds\menuBackground1920x1080.png";
+            newTheme.BackgroundImagesFolder = @"backgrounds/menuBackground1920x1080.png";
             newTheme.BackgroundColor = Color.Black;
             newTheme.SelectedGameBackgroundColor = Color.Black;
             newTheme.GameListWidth = 0.4f;
@@ -181,9 +181,9 @@ namespace Arcade
                     // Unlike the reads above, getSubElements is not null-guarded here, so a null
                     // result throws.
                     t.MenuOutImage = theme.getSubElements("menuout").FirstOrDefault()?.getAttribute("image");
-                    t.MenuOutImage = t.MenuOutImage ?? @"icons\subMenuOut.png";
+                    t.MenuOutImage = t.MenuOutImage ?? @"icons/subMenuOut.png";
                     t.MenuInImage = theme.getSubElements("menuin").FirstOrDefault()?.getAttribute("image");
-                    t.MenuInImage = t.MenuInImage ?? @"icons\subMenuIn.png";
+                    t.MenuInImage = t.MenuInImage ?? @"icons/subMenuIn.png";
 
                     // The key is the file name with its extension, e.g. "dark.xml", and must be
                     // passed to getTheme that way. A file named "_default" would collide with the

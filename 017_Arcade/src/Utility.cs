@@ -23,9 +23,9 @@ namespace Arcade
         /// <summary>
         /// Paths resolve against the current working directory when the class is first used.
         /// </summary>
-        public static SoundPlayer FailedSound = new SoundPlayer(Path.GetFullPath("sounds\\failedStart.wav"));
+        public static SoundPlayer FailedSound = new SoundPlayer(Path.GetFullPath("sounds/failedStart.wav"));
 
-        public static SoundPlayer MenuMoveSound = new SoundPlayer(Path.GetFullPath("sounds\\menuMove.wav"));
+        public static SoundPlayer MenuMoveSound = new SoundPlayer(Path.GetFullPath("sounds/menuMove.wav"));
 
         public static bool MuteSounds { get; set; }
 

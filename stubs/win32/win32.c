@@ -26,6 +26,8 @@ static pthread_mutex_t timers_lock = PTHREAD_MUTEX_INITIALIZER;
 static struct timer *timers = NULL;
 static int next_id = 1;
 
+int timeKillEvent(int id);
+
 static void *timer_loop(void *arg)
 {
 	struct timer *t = arg;

@@ -1,9 +1,12 @@
 using System;
+using System.Drawing;
+using System.Threading;
 
 namespace Arcade.Tests
 {
 	/// <summary>
-	/// One D2DWindow for the tests, drawing off screen, as the start makes one before any input.
+	/// One D2DWindow for the tests, drawing off screen, as the start makes one before any input;
+	/// and single frames drawn into an off-screen target of their own while that window waits.
 	/// </summary>
 	static class TestScreen
 	{
@@ -18,6 +21,33 @@ namespace Arcade.Tests
 					if (window == null)
 						window = new D2DWindow(IntPtr.Zero, 640, 480, 96, 96);
 					return window;
+				}
+			}
+		}
+
+		public static Bitmap Frame(Action draw, int width = 640, int height = 480)
+		{
+			lock (typeof(TestScreen))
+			{
+				Window.Paused = true;
+				Thread.Sleep(50);
+				var factory = new SlimDX.Direct2D.Factory(SlimDX.Direct2D.FactoryType.SingleThreaded, SlimDX.Direct2D.DebugLevel.None);
+				var target = new SlimDX.Direct2D.WindowRenderTarget(factory, new SlimDX.Direct2D.RenderTargetProperties(),
+					new SlimDX.Direct2D.WindowRenderTargetProperties() { Handle = IntPtr.Zero, PixelSize = new Size(width, height) });
+				try
+				{
+					target.BeginDraw();
+					target.Clear(new SlimDX.Color4(1, 0, 0, 0));
+					D2DDraw.RenderTarget = target;
+					draw();
+					D2DDraw.RenderTarget = null;
+					target.EndDraw();
+					return target.GetFrameCopy();
+				}
+				finally
+				{
+					target.Dispose();
+					Window.Paused = false;
 				}
 			}
 		}

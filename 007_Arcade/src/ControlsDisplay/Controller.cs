@@ -12,7 +12,7 @@ namespace Arcade.ControlsDisplay
         protected override void drawBackground()
         {
             // Drawn at 0.8 opacity so labels and button images stand out over the picture.
-            D2DDraw.drawBitmap(@"controls\controller.png",
+            D2DDraw.drawBitmap(@"controls/controller.png",
                 new RectangleF(background.Location.X * Scale + Location.X, background.Location.Y * Scale + Location.Y, background.Width * Scale, background.Height * Scale),
                 0.8f);
         }

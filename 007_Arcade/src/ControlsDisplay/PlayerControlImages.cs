@@ -63,45 +63,45 @@ namespace Arcade.ControlsDisplay
 		private Dictionary<ButtonImages, Image> buttonImages = new Dictionary<ButtonImages, Image>();
 		private PlayerControlImages()
 		{
-			imageFiles[ButtonImages.RED] = @"controls\buttonRed.png";
+			imageFiles[ButtonImages.RED] = @"controls/buttonRed.png";
             buttonColorValues[ButtonImages.RED] = new ButtonColorValue(0.4F, -0.1F, -0.1F);
-			imageFiles[ButtonImages.BLACK] = @"controls\buttonGray.png";
+			imageFiles[ButtonImages.BLACK] = @"controls/buttonGray.png";
             buttonColorValues[ButtonImages.BLACK] = new ButtonColorValue(0F, 0F, 0F);
 			// GREEN and YELLOW reuse the gray image and take their color only from the matrix
 			// offset, so changing buttonGray.png changes all three.
-			imageFiles[ButtonImages.GREEN] = @"controls\buttonGray.png";
+			imageFiles[ButtonImages.GREEN] = @"controls/buttonGray.png";
             buttonColorValues[ButtonImages.GREEN] = new ButtonColorValue(-0.1F, 0.4F, -0.1F);
-			imageFiles[ButtonImages.YELLOW] = @"controls\buttonGray.png";
+			imageFiles[ButtonImages.YELLOW] = @"controls/buttonGray.png";
             buttonColorValues[ButtonImages.YELLOW] = new ButtonColorValue(0.4F, 0.4F, -0.1F);
-			imageFiles[ButtonImages.L_PINBALL] = @"controls\sideButton.png";
-			imageFiles[ButtonImages.R_PINBALL] = @"controls\side2Button.png";
-			imageFiles[ButtonImages.EXIT] = @"controls\buttonRedLighted.png";
+			imageFiles[ButtonImages.L_PINBALL] = @"controls/sideButton.png";
+			imageFiles[ButtonImages.R_PINBALL] = @"controls/side2Button.png";
+			imageFiles[ButtonImages.EXIT] = @"controls/buttonRedLighted.png";
             buttonColorValues[ButtonImages.EXIT] = new ButtonColorValue(0.6F, 0.1F, 0.1F);
-			imageFiles[ButtonImages.START] = @"controls\buttonBlueLighted.png";
+			imageFiles[ButtonImages.START] = @"controls/buttonBlueLighted.png";
             buttonColorValues[ButtonImages.START] = new ButtonColorValue(0.1F, 0.1F, 0.6F);
-			imageFiles[ButtonImages.PAUSE] = @"controls\buttonYellowLighted.png";
+			imageFiles[ButtonImages.PAUSE] = @"controls/buttonYellowLighted.png";
 			buttonColorValues[ButtonImages.PAUSE] = new ButtonColorValue(0.4F, 0.4F, 0.1F);
-			imageFiles[ButtonImages.CONFIG] = @"controls\buttonGreenLighted.png";
+			imageFiles[ButtonImages.CONFIG] = @"controls/buttonGreenLighted.png";
 			buttonColorValues[ButtonImages.CONFIG] = new ButtonColorValue(0.1F, 0.4F, 0.1F);
-			imageFiles[ButtonImages.PLAYER_1] = @"controls\buttonP1.png";
-			imageFiles[ButtonImages.PLAYER_2] = @"controls\buttonP2.png";
-			imageFiles[ButtonImages.PLAYER_3] = @"controls\buttonP3.png";
-			imageFiles[ButtonImages.PLAYER_4] = @"controls\buttonP4.png";
-			imageFiles[ButtonImages.UP] = @"controls\arrowUp.png";
-			imageFiles[ButtonImages.DOWN] = @"controls\arrowDown.png";
-			imageFiles[ButtonImages.LEFT] = @"controls\arrowLeft.png";
-			imageFiles[ButtonImages.RIGHT] = @"controls\arrowRight.png";
-			imageFiles[ButtonImages.TRACKBALL] = @"controls\trackball.png";
-			imageFiles[ButtonImages.DPAD_UP] = @"controls\dUp.png";
-			imageFiles[ButtonImages.DPAD_DOWN] = @"controls\dDown.png";
-			imageFiles[ButtonImages.DPAD_LEFT] = @"controls\dLeft.png";
-			imageFiles[ButtonImages.DPAD_RIGHT] = @"controls\dRight.png";
-			imageFiles[ButtonImages.CONTROLLER_START] = @"controls\controllerStart.png";
-			imageFiles[ButtonImages.ANALOG_STICK] = @"controls\analogStick.png";
-			imageFiles[ButtonImages.CONTROLLER_BUTTON] = @"controls\buttonGrayLighted.png";
-			imageFiles[ButtonImages.SHOULDER_BUTTON] = @"controls\shoulderButton.png";
-			imageFiles[ButtonImages.L1] = @"controls\l1.png";
-			imageFiles[ButtonImages.R1] = @"controls\r1.png";
+			imageFiles[ButtonImages.PLAYER_1] = @"controls/buttonP1.png";
+			imageFiles[ButtonImages.PLAYER_2] = @"controls/buttonP2.png";
+			imageFiles[ButtonImages.PLAYER_3] = @"controls/buttonP3.png";
+			imageFiles[ButtonImages.PLAYER_4] = @"controls/buttonP4.png";
+			imageFiles[ButtonImages.UP] = @"controls/arrowUp.png";
+			imageFiles[ButtonImages.DOWN] = @"controls/arrowDown.png";
+			imageFiles[ButtonImages.LEFT] = @"controls/arrowLeft.png";
+			imageFiles[ButtonImages.RIGHT] = @"controls/arrowRight.png";
+			imageFiles[ButtonImages.TRACKBALL] = @"controls/trackball.png";
+			imageFiles[ButtonImages.DPAD_UP] = @"controls/dUp.png";
+			imageFiles[ButtonImages.DPAD_DOWN] = @"controls/dDown.png";
+			imageFiles[ButtonImages.DPAD_LEFT] = @"controls/dLeft.png";
+			imageFiles[ButtonImages.DPAD_RIGHT] = @"controls/dRight.png";
+			imageFiles[ButtonImages.CONTROLLER_START] = @"controls/controllerStart.png";
+			imageFiles[ButtonImages.ANALOG_STICK] = @"controls/analogStick.png";
+			imageFiles[ButtonImages.CONTROLLER_BUTTON] = @"controls/buttonGrayLighted.png";
+			imageFiles[ButtonImages.SHOULDER_BUTTON] = @"controls/shoulderButton.png";
+			imageFiles[ButtonImages.L1] = @"controls/l1.png";
+			imageFiles[ButtonImages.R1] = @"controls/r1.png";
 			// Every image loads once, when the static instance is built; if any file is missing,
 			// that first construction throws and the class cannot be used.
 			foreach( KeyValuePair<ButtonImages, string> kv in imageFiles )

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using Arcade.ControlsDisplay;
+using Xunit;
+
+namespace Arcade.Tests
+{
+	public class DataTests
+	{
+		[Fact]
+		public void StoredKnownGamesLoadAgain()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "known-" + Guid.NewGuid());
+			string roms = Path.Combine(folder, "roms");
+			Directory.CreateDirectory(roms);
+			File.WriteAllText(Path.Combine(roms, "Galaxy Run (1982).zip"), "");
+			Machine machine = new Machine("arcade");
+			machine.addRomDirectory(roms);
+			machine.loadGames(Path.Combine(folder, "known"));
+			machine.storeAllKnownGames(Path.Combine(folder, "known"));
+
+			Machine reloaded = new Machine("arcade");
+			reloaded.loadGames(Path.Combine(folder, "known"));
+			var game = Assert.Single(reloaded.Games);
+			Assert.Equal("Galaxy Run", game["title"]);
+			Assert.Equal("(1982)", game["note"]);
+			Assert.Equal("true", game["exists"]);
+		}
+
+		[Fact]
+		public void ControlsLegendDrawsTheShippedImages()
+		{
+			Standard legend = new Standard();
+			legend.Location = new System.Drawing.PointF(0, 0);
+			using (var frame = TestScreen.Frame(legend.Render))
+			{
+				var lit = Enumerable.Range(0, 400).SelectMany(x => Enumerable.Range(0, 200).Select(y => frame.GetPixel(x, y)))
+					.Count(c => c.R == 0x80 && c.G == 0x80 && c.B == 0x80);
+				Assert.True(lit > 30 * 30, "button images drawn: " + lit);
+			}
+		}
+
+		[Fact]
+		public void SelectionWindowFromTheShippedViewsMovesItsHighlight()
+		{
+			DxVisualElement.loadClassFromFile("themes/highlight.xml");
+			SelectionWindow window = new SelectionWindow("Settings", null, 0);
+			window.addSelctionWindow(new SelectionWindow("Classic", null, 0));
+			window.addSelctionWindow(new SelectionWindow("Neon", null, 0));
+			var rows = window.MainElement.children.Where(c => c.formulas.ContainsKey("index")).ToList();
+			Assert.Equal(2, rows.Count);
+			Assert.Equal("Classic", rows[0].tryGetValue("text", ""));
+			Assert.Contains("highlight", rows[0].activeClasses);
+
+			window.inputEvent(WindowInputs.DOWN);
+			Assert.DoesNotContain("highlight", rows[0].activeClasses);
+			Assert.Contains("highlight", rows[1].activeClasses);
+			Assert.Equal(0.9f, rows[1].tryGetValue("r", 0f));
+			Assert.Equal(0.2f, rows[0].tryGetValue("r", 0f));
+			Assert.True(rows[1].clipRectangle.Y > rows[0].clipRectangle.Y);
+		}
+	}
+}
