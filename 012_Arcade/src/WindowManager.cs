@@ -17,6 +17,7 @@ namespace Arcade
             if (window == null) { return; }
 
             windowManager.windows.Add(window);
+            InputEventManager.Filter = InputEventManager.FILTER.DEVICE_ALL;
         }
 
         public static void closeWindow(iWindow window)

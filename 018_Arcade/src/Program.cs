@@ -24,9 +24,8 @@ namespace Arcade
 				return;
 			}
 
-			RenderForm form = new RenderForm() { Text = "Arcade", ClientSize = new System.Drawing.Size(1280, 720) };
-			D2DWindow window = new D2DWindow(form.Handle, form.ClientSize.Width, form.ClientSize.Height, 96, 96);
-			form.FormClosed += (o, e) => window.Dispose();
+			RenderForm form = new RenderForm();
+			new FrontEnd("settings.xml", form);
 			Application.Run(form);
 		}
 	}
