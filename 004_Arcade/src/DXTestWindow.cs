@@ -28,6 +28,8 @@ namespace Arcade
 		SlimDX.DirectWrite.TextFormat textFormat;
 
 		private Stopwatch renderStopWatch = new Stopwatch(); 
+		// Kept here so that the timer and its callback live as long as the window.
+		private HighResTimer renderTimer;
 		SolidColorBrush textBrush;
 
 		public DXTestWindow()
@@ -71,7 +73,7 @@ namespace Arcade
 			this.textBrush = new SolidColorBrush(renderTarget, new Color4(1, 0f, 1f, 0f));
 
 			this.renderStopWatch.Start();
-			HighResTimer renderTimer = new HighResTimer(33);
+			renderTimer = new HighResTimer(33);
 			renderTimer.Elapsed += renderFrame;
 			renderTimer.Start();
 		}

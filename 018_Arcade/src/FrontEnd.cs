@@ -54,6 +54,7 @@ namespace Arcade
 			loadGames();
 			buildScreen();
 			applyTheme(setting("themes", "theme", Themes.DEFAULT_THEME));
+			showScreen();
 			registerInputs();
 			startPlayers();
 			showEulaIfNeeded();
@@ -281,8 +282,8 @@ namespace Arcade
 		private void romAdded(object sender, EventArgs eventArgs)
 		{
 			GameFilesMonitor.GameFileEventArgs file = eventArgs as GameFilesMonitor.GameFileEventArgs;
-			Machine machine = Machines.Values.FirstOrDefault(m => m.hasRomDirectory(file.ParentDirectory));
-			if (machine == null || machine.Games.Any(g => g.ContainsKey("fileName") && g["fileName"] == file.FullPath))
+			Machine machine = Machines.Values.FirstOrDefault(m => m.hasRomDirectory(file.PathName));
+			if (machine == null || machine.Games.Any(g => g.ContainsKey("fileName") && Path.GetFullPath(g["fileName"]) == file.FullPath))
 				return;
 			addMachineGame(machine.addNewGame(file.FullPath));
 			machine.storeAllKnownGames(knownGamesFolder + "/" + machine.SystemKey);
@@ -293,7 +294,7 @@ namespace Arcade
 		private void romRemoved(object sender, EventArgs eventArgs)
 		{
 			GameFilesMonitor.GameFileEventArgs file = eventArgs as GameFilesMonitor.GameFileEventArgs;
-			foreach (iGameEntry entry in allLists().SelectMany(l => l.FullGameEntries).Where(e => e.FileName == file.FullPath).Distinct().ToList())
+			foreach (iGameEntry entry in allLists().SelectMany(l => l.FullGameEntries).Where(e => e.FileName != null && Path.GetFullPath(e.FileName) == file.FullPath).Distinct().ToList())
 			{
 				foreach (iGameList holder in entry.ReferencedLists)
 				{

@@ -23,13 +23,10 @@ namespace Arcade
 
 		#region Music
 
-		private void addMusicBar()
+		private void createMusicBar()
 		{
 			Player.MediaPlayer = new MusicPlayer.MediaPlayer(setting("music", "folder", "music"));
 			MusicBar = new MusicPlayerDisplay() { Depth = DEPTH_MUSIC };
-			Window.addRenderable(MusicBar);
-			if (Player.MediaPlayer.CurrentPlaylist.Songs.Count > 0)
-				Player.MediaPlayer.play();
 		}
 
 		private void layoutMusicBar()

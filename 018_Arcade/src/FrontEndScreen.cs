@@ -32,18 +32,7 @@ namespace Arcade
 			Loading.Depth = DEPTH_LOADING;
 			DebugViewer.Depth = DEPTH_DEBUG;
 
-			Window.addRenderable(Background);
-			Window.addRenderable(SelectedGame);
-			Window.addRenderable(List);
-			Window.addRenderable(Notes);
-			Window.addRenderable(Controls);
-			Window.addRenderable(Jump);
-			Window.addRenderable(SubMenuIndicator.DXRenderable);
-			addMusicBar();
-			Window.addRenderable(DxVisualElement.rootElement);
-			Window.addRenderable(Loading);
-			if (Logger.Filter != Logger.FILTER.NONE)
-				Window.addRenderable(DebugViewer);
+			createMusicBar();
 
 			Favorites.ScreenshotChanged += (o, e) =>
 			{
@@ -52,6 +41,27 @@ namespace Arcade
 			};
 			Jump.SelectedCharacterChanged += (o, e) => List.GameList?.jumpTo(((SelectionJumpWindow.SelectedCharacterEventArgs)e).Letter);
 			List.changeGameList(Model.ActiveList ?? Model.RootList, gameSelected);
+		}
+
+		/// <summary>
+		/// Themed and laid out, the parts go on the screen in their depth order.
+		/// </summary>
+		private void showScreen()
+		{
+			Window.addRenderable(Background);
+			Window.addRenderable(SelectedGame);
+			Window.addRenderable(List);
+			Window.addRenderable(Notes);
+			Window.addRenderable(Controls);
+			Window.addRenderable(Jump);
+			Window.addRenderable(SubMenuIndicator.DXRenderable);
+			Window.addRenderable(MusicBar);
+			Window.addRenderable(DxVisualElement.rootElement);
+			Window.addRenderable(Loading);
+			if (Logger.Filter != Logger.FILTER.NONE)
+				Window.addRenderable(DebugViewer);
+			if (Player.MediaPlayer.CurrentPlaylist.Songs.Count > 0)
+				Player.MediaPlayer.play();
 		}
 
 		/// <summary>

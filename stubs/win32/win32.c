@@ -1,10 +1,12 @@
 /*
  * Stand-in for the Windows DLLs the front end calls (winmm.dll and user32.dll) on this machine.
  * Mono maps those DLL names to this library through the dllmaps in App.config.
- * winmm: timeSetEvent/timeKillEvent run a real periodic timer thread that calls the callback.
+ * winmm: timeSetEvent/timeKillEvent run a real periodic timer thread that calls the callback and,
+ * as on Windows, does not keep the process alive.
  * user32: no input is ever reported, and the window and display calls do nothing and answer
  * "not done" (false, 0, DISP_CHANGE Failed = -1).
  */
+#include <dlfcn.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -16,6 +18,7 @@ struct timer {
 	int id;
 	int delay;
 	volatile int running;
+	pthread_mutex_t ticking; /* held while the callback runs */
 	TimerCallback callback;
 	void *user;
 	pthread_t thread;
@@ -28,10 +31,42 @@ static int next_id = 1;
 
 int timeKillEvent(int id);
 
+/* A Windows timer thread never keeps a process alive. Mono waits at exit for every thread that
+ * has run managed code, and parks for good a thread that calls in while it shuts down; so after
+ * each callback the timer thread leaves the runtime again (the next callback joins it anew), and
+ * it makes no callback once the runtime shuts down. Outside Mono these functions are not found
+ * and nothing is done. */
+static int (*shutting_down)(void);
+static void *(*enter_unsafe)(void **);
+static void *(*root_domain)(void);
+static void *(*thread_attach)(void *);
+static void (*thread_detach)(void *);
+
+static void look_up_runtime(void)
+{
+	shutting_down = (int (*)(void))dlsym(RTLD_DEFAULT, "mono_runtime_is_shutting_down");
+	enter_unsafe = (void *(*)(void **))dlsym(RTLD_DEFAULT, "mono_threads_enter_gc_unsafe_region");
+	root_domain = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+	thread_attach = (void *(*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_attach");
+	thread_detach = (void (*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_detach");
+}
+
+static void leave_runtime(void)
+{
+	if (enter_unsafe != NULL && root_domain != NULL && thread_attach != NULL && thread_detach != NULL) {
+		/* The callback leaves the thread GC-safe; it must be running managed state (and know its
+		 * domain, which attaching an attached thread sets) before it may detach. */
+		void *stackdata;
+		enter_unsafe(&stackdata);
+		thread_detach(thread_attach(root_domain()));
+	}
+}
+
 static void *timer_loop(void *arg)
 {
 	struct timer *t = arg;
 	struct timespec next;
+	t->thread = pthread_self();
 	clock_gettime(CLOCK_MONOTONIC, &next);
 	while (t->running) {
 		next.tv_nsec += (long)t->delay * 1000000L;
@@ -40,22 +75,32 @@ static void *timer_loop(void *arg)
 			next.tv_sec++;
 		}
 		clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &next, NULL);
-		if (t->running)
+		pthread_mutex_lock(&t->ticking);
+		if (shutting_down != NULL && shutting_down())
+			t->running = 0;
+		if (t->running) {
 			t->callback(t->id, 0, t->user, 0, 0);
+			leave_runtime();
+		}
+		pthread_mutex_unlock(&t->ticking);
 	}
+	pthread_mutex_destroy(&t->ticking);
 	free(t);
 	return NULL;
 }
 
 int timeSetEvent(int delay, int resolution, TimerCallback callback, void *user, int eventType)
 {
+	static pthread_once_t looked_up = PTHREAD_ONCE_INIT;
 	struct timer *t = calloc(1, sizeof *t);
+	pthread_once(&looked_up, look_up_runtime);
 	if (t == NULL)
 		return 0;
 	t->delay = delay > 0 ? delay : 1;
 	t->callback = callback;
 	t->user = user;
 	t->running = 1;
+	pthread_mutex_init(&t->ticking, NULL);
 	pthread_mutex_lock(&timers_lock);
 	t->id = next_id++;
 	t->next = timers;
@@ -63,6 +108,7 @@ int timeSetEvent(int delay, int resolution, TimerCallback callback, void *user, 
 	pthread_mutex_unlock(&timers_lock);
 	if (pthread_create(&t->thread, NULL, timer_loop, t) != 0) {
 		timeKillEvent(t->id);
+		pthread_mutex_destroy(&t->ticking);
 		free(t);
 		return 0;
 	}
@@ -72,19 +118,29 @@ int timeSetEvent(int delay, int resolution, TimerCallback callback, void *user, 
 
 int timeKillEvent(int id)
 {
-	int result = 97; /* MMSYSERR_INVALPARAM */
+	struct timer *t = NULL;
 	pthread_mutex_lock(&timers_lock);
 	for (struct timer **p = &timers; *p != NULL; p = &(*p)->next) {
 		if ((*p)->id == id) {
-			/* The detached thread sees running = 0, ends and frees its record. */
-			(*p)->running = 0;
-			*p = (*p)->next;
-			result = 0;
+			t = *p;
+			*p = t->next;
 			break;
 		}
 	}
 	pthread_mutex_unlock(&timers_lock);
-	return result;
+	if (t == NULL)
+		return 97; /* MMSYSERR_INVALPARAM */
+	/* Once this returns the callback is not running and is not called again (its delegate may
+	 * be collected); a callback that kills its own timer just ends the loop. The thread then
+	 * frees the record. */
+	if (pthread_equal(pthread_self(), t->thread)) {
+		t->running = 0;
+	} else {
+		pthread_mutex_lock(&t->ticking);
+		t->running = 0;
+		pthread_mutex_unlock(&t->ticking);
+	}
+	return 0;
 }
 
 int timeBeginPeriod(int msec) { return 0; }

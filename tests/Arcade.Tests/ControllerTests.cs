@@ -28,7 +28,7 @@ namespace Arcade.Tests
 			ControllerManager.ControllerInputEventArgs seen = null;
 			EventHandler changed = (o, e) => { var a = (ControllerManager.ControllerInputEventArgs)e; if (a.InstanceId == instance) seen = a; };
 			List<string> controls = new List<string>();
-			var button = InputEventManager.registerEvent((o, e) => controls.Add("button3"), "button3", InputEventManager.InputState.DOWN);
+			var button = InputEventManager.registerEvent((o, e) => controls.Add("button6"), "button6", InputEventManager.InputState.DOWN);
 			var right = InputEventManager.registerEvent((o, e) => controls.Add("right"), "dPad", InputEventManager.InputState.DOWN, bindType: "right");
 			ControllerManager.ControllerStateChanged += changed;
 			try
@@ -36,9 +36,9 @@ namespace Arcade.Tests
 				ControllerManager.refreshControllers();
 				Assert.True(ControllerManager.ControllerExists(instance));
 
-				pad.Buttons[2] = true;
+				pad.Buttons[5] = true;
 				Assert.True(waitFor(() => seen != null));
-				Assert.Equal(new Dictionary<int, bool> { { 2, true } }, seen.ChangedButtons);
+				Assert.Equal(new Dictionary<int, bool> { { 5, true } }, seen.ChangedButtons);
 				Assert.Empty(seen.ChangedAnalogs);
 
 				seen = null;
@@ -48,7 +48,7 @@ namespace Arcade.Tests
 				Assert.Single(seen.ChangedAnalogs);
 				Assert.Contains(seen.ChangedAnalogs.Keys, seen.PovInputs.Contains);
 				Assert.True(waitFor(() => controls.Count == 2));
-				Assert.Equal(new[] { "button3", "right" }, controls);
+				Assert.Equal(new[] { "button6", "right" }, controls);
 			}
 			finally
 			{
@@ -71,7 +71,8 @@ namespace Arcade.Tests
 			Player.PlayersChanged += counter;
 			try
 			{
-				Player.addPlayer(new Player(keyboard, Guid.Empty, Device.DEFAULT));
+				if (Player.getPlayer(keyboard) == null)
+					Player.addPlayer(new Player(keyboard, Guid.Empty, Device.DEFAULT));
 				DirectInput.AttachVirtualDevice(instance, product, "Test pad");
 				ControllerManager.refreshControllers();
 				Player.addPlayer(new Player(instance, product, new Device("controller", null)));
@@ -93,7 +94,6 @@ namespace Arcade.Tests
 				Player.PlayersChanged -= counter;
 				DirectInput.DetachVirtualDevice(instance);
 				Player.removePlayer(instance);
-				Player.removePlayer(keyboard);
 			}
 		}
 

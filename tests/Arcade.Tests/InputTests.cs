@@ -97,7 +97,9 @@ namespace Arcade.Tests
 			{
 				InputEventManager.controlDown("lButton", Guid.NewGuid(), EventArgs.Empty);
 				InputEventManager.controlDown("lButton", ControllerManager.getGuid(1), EventArgs.Empty);
+				InputEventManager.controlUp("lButton", ControllerManager.getGuid(1), EventArgs.Empty);
 				InputEventManager.controlDown("lButton", InputEventManager.MouseGuid, new MouseManager.MouseEventArgs(new System.Drawing.PointF(3, 4)));
+				InputEventManager.controlUp("lButton", InputEventManager.MouseGuid, new MouseManager.MouseEventArgs(new System.Drawing.PointF(3, 4)));
 				Assert.Equal(new[] { "p1", "mouse" }, calls);
 			}
 			finally

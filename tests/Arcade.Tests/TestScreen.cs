@@ -5,24 +5,17 @@ using System.Threading;
 namespace Arcade.Tests
 {
 	/// <summary>
-	/// One D2DWindow for the tests, drawing off screen, as the start makes one before any input;
-	/// and single frames drawn into an off-screen target of their own while that window waits.
+	/// Single frames drawn into an off-screen target of their own while the front end's window
+	/// waits.
 	/// </summary>
 	static class TestScreen
 	{
-		static D2DWindow window;
-
+		/// <summary>
+		/// The front end's window: one D2DWindow a process, as in the program.
+		/// </summary>
 		public static D2DWindow Window
 		{
-			get
-			{
-				lock (typeof(TestScreen))
-				{
-					if (window == null)
-						window = new D2DWindow(IntPtr.Zero, 640, 480, 96, 96);
-					return window;
-				}
-			}
+			get { return TestFrontEnd.Get().Window; }
 		}
 
 		public static Bitmap Frame(Action draw, int width = 640, int height = 480)

@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using SlimDX.DirectInput;
+using Xunit;
+using static Arcade.Tests.TestFrontEnd;
+
+namespace Arcade.Tests
+{
+	/// <summary>
+	/// The jobs of the front end, driven through the start's own loading and wiring.
+	/// </summary>
+	public class FrontEndTests
+	{
+		FrontEnd frontEnd = Get();
+
+		[Fact]
+		public void OpensWithThePartsDrawnInDepthOrder()
+		{
+			var renderables = field<SortedList<float, iDXRenderable>>(frontEnd.Window, "orderedRenderables").Values.ToList();
+			Func<object, int> at = part => renderables.IndexOf((iDXRenderable)part);
+			Assert.True(at(frontEnd.Background) < at(frontEnd.SelectedGame));
+			Assert.True(at(frontEnd.SelectedGame) < at(frontEnd.List));
+			Assert.True(at(frontEnd.List) < at(frontEnd.Controls));
+			Assert.True(at(frontEnd.Controls) < at(frontEnd.MusicBar));
+			Assert.True(at(frontEnd.MusicBar) < at(DxVisualElement.rootElement));
+			Assert.True(at(DxVisualElement.rootElement) < at(frontEnd.Loading));
+			Assert.Equal("backgrounds/menuBackground1920x1080.png", frontEnd.Background.FileName);
+
+			var target = field<SlimDX.Direct2D.RenderTarget>(frontEnd.Window, "renderTarget");
+			waitFor(() => false, 300);
+			using (Bitmap frame = target.GetFrameCopy())
+			{
+				Assert.Equal(Color.FromArgb(255, 0x10, 0x18, 0x28).ToArgb(), frame.GetPixel(5, 300).ToArgb());
+				Assert.NotEqual(frame.GetPixel(5, 300), frame.GetPixel(630, 240));
+			}
+		}
+
+		[Fact]
+		public void BrowsingMovesOneEntryThroughTheFilteredSortedList()
+		{
+			Assert.Equal(new[] { "Arcade Games", "Asteroid Belt", "Broken Game", "Credits", "Tutorial" }, titles(frontEnd.List.GameList));
+			select(frontEnd, "Broken Game");
+			Cabinet.press(Keys.Down);
+			Assert.True(waitFor(() => frontEnd.List.GameList.SelectedGameEntry.Title == "Credits"));
+			Cabinet.press(Keys.Up);
+			Assert.True(waitFor(() => frontEnd.List.GameList.SelectedGameEntry.Title == "Broken Game"));
+		}
+
+		[Fact]
+		public void LetterJumpSelectsTheFirstTitleAtOrAfterTheLetter()
+		{
+			select(frontEnd, "Tutorial");
+			frontEnd.Jump.SelectedCharacter = "B";
+			Assert.Equal("Broken Game", frontEnd.List.GameList.SelectedGameEntry.Title);
+			Cabinet.press(Keys.Right);
+			Assert.Equal("C", frontEnd.Jump.SelectedCharacter);
+			Assert.Equal("Credits", frontEnd.List.GameList.SelectedGameEntry.Title);
+			Cabinet.press(Keys.Left);
+			Cabinet.press(Keys.Left);
+			Assert.Equal("A", frontEnd.Jump.SelectedCharacter);
+			Assert.Equal("Arcade Games", frontEnd.List.GameList.SelectedGameEntry.Title);
+		}
+
+		[Fact]
+		public void SubMenusAreEnteredAndLeft()
+		{
+			iGameList root = frontEnd.List.GameList;
+			select(frontEnd, "Arcade Games");
+			Cabinet.press(Keys.Enter);
+			Assert.True(SubMenuIndicator.InSubMenu);
+			Assert.Equal(new[] { "Galaxy Run", "pacrat" }, titles(frontEnd.List.GameList));
+			Cabinet.press(Keys.Escape);
+			Assert.False(SubMenuIndicator.InSubMenu);
+			Assert.Same(root, frontEnd.List.GameList);
+			Cabinet.press(Keys.Escape);
+			Assert.Same(root, frontEnd.List.GameList);
+		}
+
+		[Fact]
+		public void FavoritesFollowButton3AndTheFile()
+		{
+			select(frontEnd, "Asteroid Belt");
+			Cabinet.press(Keys.Space);
+			Assert.True(frontEnd.List.GameList.SelectedGameEntry.Favorite);
+			Assert.Contains(frontEnd.Favorites.GameEntries, e => e.Title == "Asteroid Belt");
+			Assert.Contains("/bin/sleep 1", File.ReadAllText("data/frontend/favorites.xml"));
+			Cabinet.press(Keys.Space);
+			Assert.False(frontEnd.List.GameList.SelectedGameEntry.Favorite);
+			Assert.DoesNotContain("/bin/sleep 1", File.ReadAllText("data/frontend/favorites.xml"));
+		}
+
+		[Fact]
+		public void TheSelectedGameShowsItsMachineScreenshotNoteAndControls()
+		{
+			select(frontEnd, "Arcade Games");
+			frontEnd.activate(frontEnd.List.GameList.SelectedGameEntry);
+			select(frontEnd, "pacrat");
+			Assert.True(waitFor(() => !frontEnd.SelectedGame.screenshot.NewImage && frontEnd.SelectedGame.screenshot.AnimatedBuffer != null));
+			Assert.Equal(new Size(30, 20), frontEnd.SelectedGame.machine.AnimatedBuffer.Size);
+			Assert.Equal(new Size(32, 24), frontEnd.SelectedGame.screenshot.AnimatedBuffer.Size);
+			Assert.Equal(new RectangleF(50, 40, 200, 120), frontEnd.SelectedGame.MachineScreenshotArea);
+
+			select(frontEnd, "Galaxy Run");
+			Assert.Equal("(1982)", frontEnd.Notes.Text);
+			var panel = field<List<ControlsDisplay.Standard>>(frontEnd.Controls, "visibleControls").First();
+			var controls = field<System.Collections.IDictionary>(panel, "displayedControls");
+			Assert.Equal("Fire", controls["button1"].GetType().GetField("text").GetValue(controls["button1"]));
+		}
+
+		[Fact]
+		public void LaunchingLocksTheMenuUntilTheGameExits()
+		{
+			select(frontEnd, "Asteroid Belt");
+			Cabinet.press(Keys.Enter);
+			Assert.True(InputEventManager.ControlsAreLocked);
+			Assert.True(frontEnd.Loading.Visible);
+			Cabinet.press(Keys.Down);
+			Assert.Equal("Asteroid Belt", frontEnd.List.GameList.SelectedGameEntry.Title);
+			Assert.True(waitFor(() => !frontEnd.Loading.Visible, 1000));
+			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked, 3000));
+		}
+
+		[Fact]
+		public void AFailedLaunchNotifiesAndLeavesTheMenuFree()
+		{
+			select(frontEnd, "Broken Game");
+			float dialogs = DialogBox.DepthStart;
+			Cabinet.press(Keys.Enter);
+			Assert.True(DialogBox.DepthStart > dialogs);
+			Assert.False(InputEventManager.ControlsAreLocked);
+			Assert.False(frontEnd.Loading.Visible);
+		}
+
+		[Fact]
+		public void RomsBecomeGamesThatAreStoredAndFollowTheirFolder()
+		{
+			iGameList arcade = frontEnd.Model.GetList("Arcade Games");
+			Assert.True(File.Exists("data/frontend/knownGames/arcade/pacrat.ini"));
+			iGameEntry galaxy = arcade.FullGameEntries.First(e => e.Title == "Galaxy Run");
+			Assert.Equal("(1982)", galaxy.Note);
+			Assert.Equal("/bin/true", galaxy.LaunchCommand);
+			Assert.Contains("Galaxy Run (1982).zip\"", galaxy.LaunchCommandArgs);
+
+			string rom = Path.GetFullPath("data/frontend/roms/arcade/zonk.zip");
+			File.WriteAllText(rom, "");
+			try
+			{
+				Assert.True(waitFor(() => arcade.GameEntries.Any(e => e.Title == "zonk"), 5000));
+			}
+			finally
+			{
+				File.Delete(rom);
+			}
+			Assert.True(waitFor(() => !arcade.FullGameEntries.Any(e => e.Title == "zonk"), 5000));
+		}
+
+		[Fact]
+		public void DisabledAndLockedGamesAreLeftOut()
+		{
+			var all = frontEnd.Model.RootList.FullGameEntries.Select(e => e.Title).ToList();
+			Assert.DoesNotContain("Disabled Game", all);
+			Assert.DoesNotContain("Listed Off", all);
+			Assert.DoesNotContain("Locked Game", all);
+			Assert.Contains("Missing Game", all);
+		}
+
+		[Fact]
+		public void AThemeReachesTheThemedParts()
+		{
+			try
+			{
+				frontEnd.applyTheme("classic.xml");
+				Assert.Equal(Color.FromArgb(255, 200, 150, 40), frontEnd.List.GameBorderColor);
+				Assert.Equal(Color.FromArgb(255, 255, 230, 160), frontEnd.Notes.FontColor);
+				Assert.Equal(Color.FromArgb(255, 255, 230, 160), frontEnd.Jump.FontColor);
+				Assert.Equal("backgrounds/menuBackground1024x768.png", frontEnd.Background.FileName);
+			}
+			finally
+			{
+				frontEnd.applyTheme("no such theme");
+			}
+			Assert.Equal(Color.Red, frontEnd.List.GameBorderColor);
+		}
+
+		[Fact]
+		public void ADrawingPartThatThrowsIsDroppedAndTheRestStillDraws()
+		{
+			int calls = 0;
+			var broken = new Broken(() => { calls++; throw new InvalidOperationException(); }) { Depth = 7 };
+			frontEnd.Window.addRenderable(broken);
+			Assert.True(waitFor(() => calls > 0));
+			System.Threading.Thread.Sleep(200);
+			Assert.Equal(1, calls);
+			Assert.DoesNotContain(broken, field<SortedList<float, iDXRenderable>>(frontEnd.Window, "orderedRenderables").Values);
+		}
+
+		class Broken : iDXRenderable
+		{
+			Action render;
+			public Broken(Action render) { this.render = render; }
+			public float Depth { get; set; }
+			public void Render() { render(); }
+		}
+
+		[Fact]
+		public void LogLinesReachTheOverlay()
+		{
+			Assert.Contains(frontEnd.DebugViewer, field<SortedList<float, iDXRenderable>>(frontEnd.Window, "orderedRenderables").Values);
+			Logger.Log("overlay check", Logger.FILTER.ERROR);
+			Assert.True(waitFor(() => field<Queue<string>>(frontEnd.DebugViewer, "messages").Any(m => m.Contains("overlay check"))));
+		}
+
+		[Fact]
+		public void ControllersBecomePlayersBeforeTheKeyboard()
+		{
+			Guid pad = Guid.NewGuid(), ignored = Guid.NewGuid();
+			Guid product = new Guid("00000000-0000-0000-0000-0000000000bb");
+			DirectInput.AttachVirtualDevice(ignored, new Guid("00000000-0000-0000-0000-0000000000aa"), "Ignored pad");
+			VirtualDevice device = DirectInput.AttachVirtualDevice(pad, product, "Pad");
+			try
+			{
+				Assert.True(waitFor(() => Player.getPlayer(pad) != null, 5000));
+				Assert.Equal(pad, Player.getPlayer(1).InstanceGuid);
+				Assert.Equal(InputEventManager.getKeyboardGuid(), Player.getPlayer(2).InstanceGuid);
+				Assert.Null(Player.getPlayer(ignored));
+				Assert.Equal("controller", Player.getPlayer(1).InputDevice.DeviceType);
+				Assert.True(waitFor(() => field<List<ControlsDisplay.Standard>>(frontEnd.Controls, "visibleControls").Any(c => c is ControlsDisplay.Controller)));
+
+				select(frontEnd, "Broken Game");
+				device.Buttons[0] = false;
+				device.PointOfViewControllers[0] = 18000;
+				Assert.True(waitFor(() => frontEnd.List.GameList.SelectedGameEntry.Title == "Credits"));
+				device.PointOfViewControllers[0] = -1;
+			}
+			finally
+			{
+				DirectInput.DetachVirtualDevice(pad);
+				DirectInput.DetachVirtualDevice(ignored);
+			}
+			Assert.True(waitFor(() => Player.getPlayer(pad) == null, 5000));
+			Assert.Equal(InputEventManager.getKeyboardGuid(), Player.getPlayer(1).InstanceGuid);
+		}
+
+		[Fact]
+		public void MouseButtonsReachHandlersWithTheirLocation()
+		{
+			PointF clicked = PointF.Empty;
+			var handler = InputEventManager.registerEvent((o, e) => clicked = ((MouseManager.MouseEventArgs)e).Location, "lButton", InputEventManager.InputState.DOWN, InputEventManager.FILTER.MOUSE_NC);
+			try
+			{
+				foreach (string method in new[] { "OnMouseDown", "OnMouseUp" })
+					typeof(Control).GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+						.Invoke(Cabinet, new object[] { new System.Windows.Forms.MouseEventArgs(MouseButtons.Left, 1, 12, 34, 0) });
+				Assert.Equal(new PointF(12, 34), clicked);
+			}
+			finally
+			{
+				InputEventManager.unregisterEvent(handler);
+			}
+		}
+	}
+}
