@@ -172,7 +172,8 @@ namespace Arcade
 
         public virtual void render()
         {
-            foreach(DxVisualElement child in children)
+            // A copy, because windows open and close on the input thread while the renderer draws.
+            foreach(DxVisualElement child in children.ToArray())
             {
                 child.render();
             }

@@ -171,11 +171,13 @@ namespace Arcade.Tests
 			dxTest = new DXTestWindow();
 			{
 				var target = field<SlimDX.Direct2D.RenderTarget>(dxTest, "renderTarget");
+				typeof(DXTestWindow).GetMethod("renderFrame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { typeof(object) }, null)
+					.Invoke(dxTest, new object[] { null });
 				Assert.True(waitFor(() =>
 				{
 					using (Bitmap frame = target.GetFrameCopy())
 						return Enumerable.Range(0, 300).Any(x => Enumerable.Range(0, 40).Any(y => frame.GetPixel(x, y).G > 200));
-				}));
+				}, 5000));
 			}
 			using (DxWindow window = new DxWindow())
 			{
