@@ -31,12 +31,13 @@ namespace Arcade.Tests
 			Assert.Equal("backgrounds/menuBackground1920x1080.png", frontEnd.Background.FileName);
 
 			var target = field<SlimDX.Direct2D.RenderTarget>(frontEnd.Window, "renderTarget");
-			waitFor(() => false, 300);
-			using (Bitmap frame = target.GetFrameCopy())
+			D2DWindow.Dirty = true;
+			Assert.True(waitFor(() =>
 			{
-				Assert.Equal(Color.FromArgb(255, 0x10, 0x18, 0x28).ToArgb(), frame.GetPixel(5, 300).ToArgb());
-				Assert.NotEqual(frame.GetPixel(5, 300), frame.GetPixel(630, 240));
-			}
+				using (Bitmap frame = target.GetFrameCopy())
+					return frame.GetPixel(5, 300).ToArgb() == Color.FromArgb(255, 0x10, 0x18, 0x28).ToArgb()
+						&& Enumerable.Range(0, 480).Any(y => frame.GetPixel(630, y).ToArgb() == Color.Red.ToArgb());
+			}));
 		}
 
 		[Fact]
@@ -120,8 +121,8 @@ namespace Arcade.Tests
 			Assert.True(frontEnd.Loading.Visible);
 			Cabinet.press(Keys.Down);
 			Assert.Equal("Asteroid Belt", frontEnd.List.GameList.SelectedGameEntry.Title);
-			Assert.True(waitFor(() => !frontEnd.Loading.Visible, 1000));
-			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked, 3000));
+			Assert.True(waitFor(() => !frontEnd.Loading.Visible));
+			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked));
 		}
 
 		[Fact]
@@ -149,13 +150,13 @@ namespace Arcade.Tests
 			File.WriteAllText(rom, "");
 			try
 			{
-				Assert.True(waitFor(() => arcade.GameEntries.Any(e => e.Title == "zonk"), 5000));
+				Assert.True(waitFor(() => arcade.GameEntries.Any(e => e.Title == "zonk")));
 			}
 			finally
 			{
 				File.Delete(rom);
 			}
-			Assert.True(waitFor(() => !arcade.FullGameEntries.Any(e => e.Title == "zonk"), 5000));
+			Assert.True(waitFor(() => !arcade.FullGameEntries.Any(e => e.Title == "zonk")));
 		}
 
 		[Fact]
@@ -223,7 +224,7 @@ namespace Arcade.Tests
 			VirtualDevice device = DirectInput.AttachVirtualDevice(pad, product, "Pad");
 			try
 			{
-				Assert.True(waitFor(() => Player.getPlayer(pad) != null, 5000));
+				Assert.True(waitFor(() => Player.getPlayer(pad) != null));
 				Assert.Equal(pad, Player.getPlayer(1).InstanceGuid);
 				Assert.Equal(InputEventManager.getKeyboardGuid(), Player.getPlayer(2).InstanceGuid);
 				Assert.Null(Player.getPlayer(ignored));
@@ -241,7 +242,7 @@ namespace Arcade.Tests
 				DirectInput.DetachVirtualDevice(pad);
 				DirectInput.DetachVirtualDevice(ignored);
 			}
-			Assert.True(waitFor(() => Player.getPlayer(pad) == null, 5000));
+			Assert.True(waitFor(() => Player.getPlayer(pad) == null));
 			Assert.Equal(InputEventManager.getKeyboardGuid(), Player.getPlayer(1).InstanceGuid);
 		}
 

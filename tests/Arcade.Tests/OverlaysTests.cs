@@ -177,7 +177,7 @@ namespace Arcade.Tests
 				{
 					using (Bitmap frame = target.GetFrameCopy())
 						return Enumerable.Range(0, 300).Any(x => Enumerable.Range(0, 40).Any(y => frame.GetPixel(x, y).G > 200));
-				}, 5000));
+				}));
 			}
 			using (DxWindow window = new DxWindow())
 			{

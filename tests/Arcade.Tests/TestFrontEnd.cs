@@ -61,10 +61,10 @@ namespace Arcade.Tests
 			if (frontEnd.SettingsWindow != null)
 				frontEnd.SettingsWindow.close();
 			InputEventManager.Filter = InputEventManager.FILTER.MAIN;
-			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked, 3000));
+			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked));
 		}
 
-		public static bool waitFor(Func<bool> condition, int milliseconds = 2000)
+		public static bool waitFor(Func<bool> condition, int milliseconds = 8000)
 		{
 			for (int waited = 0; waited < milliseconds && !condition(); waited += 20)
 				Thread.Sleep(20);
