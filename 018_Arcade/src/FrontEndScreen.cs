@@ -275,6 +275,9 @@ namespace Arcade
 			ControllerManager.NewProductDetected += (o, e) =>
 			{
 				ControllerManager.ProductEventArgs product = (ControllerManager.ProductEventArgs)e;
+				// The announcement comes on a thread of its own and may come after the controller left.
+				if (!ControllerManager.ControllerExists(product.InstanceGuid))
+					return;
 				Device device;
 				if (!Device.Products.TryGetValue(product.ProductGuid, out device))
 					device = new Device(e is ControllerManager.XInputProductEventArgs ? "controller" : "arcade", null);
