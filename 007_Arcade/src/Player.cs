@@ -45,10 +45,7 @@ namespace Arcade
 			{
 				players.RemoveAll(p => p.InstanceGuid == player.InstanceGuid);
 				players.Add(player);
-				foreach (Player p in players)
-				{
-					p.Number = ControllerManager.getPlayerNumber(p.InstanceGuid);
-				}
+				renumber();
 			}
 			OnPlayersChanged();
 		}
@@ -59,13 +56,21 @@ namespace Arcade
 			lock (players)
 			{
 				removed = players.RemoveAll(p => p.InstanceGuid == instanceGuid);
-				foreach (Player p in players)
-				{
-					p.Number = ControllerManager.getPlayerNumber(p.InstanceGuid);
-				}
+				renumber();
 			}
 			if (removed > 0)
 				OnPlayersChanged();
+		}
+
+		/// <summary>
+		/// Takes every player's number from ControllerManager. Call under the players lock.
+		/// </summary>
+		private static void renumber()
+		{
+			foreach (Player p in players)
+			{
+				p.Number = ControllerManager.getPlayerNumber(p.InstanceGuid);
+			}
 		}
 
 		public static void changePlayerNumber(Player player, int playerNumber)

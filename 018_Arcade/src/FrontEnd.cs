@@ -32,9 +32,7 @@ namespace Arcade
 		public LoadingScreen Loading { get; private set; } = new LoadingScreen();
 		public DebugViewer DebugViewer { get; private set; } = new DebugViewer();
 
-		private string settingsFile;
 		private int width, height;
-		private float fontScale;
 		private string knownGamesFolder;
 		private Stack<iGameList> parentLists = new Stack<iGameList>();
 		private System.Threading.Timer controllerRefresh;
@@ -43,7 +41,6 @@ namespace Arcade
 
 		public FrontEnd(string settingsFile, RenderForm form)
 		{
-			this.settingsFile = settingsFile;
 			ManagedFiles.addFile(settingsFile, true);
 			Settings = ManagedFiles.getFile(settingsFile);
 			Form = form;
@@ -133,7 +130,7 @@ namespace Arcade
 		private void loadThemes()
 		{
 			float scale;
-			fontScale = Single.TryParse(setting("themes", "fontScale", "1"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale) ? scale : 1;
+			float fontScale = Single.TryParse(setting("themes", "fontScale", "1"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale) ? scale : 1;
 			Themes = new ThemeManager(setting("themes", "folder", "themes"), fontScale);
 		}
 
