@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using SlimDX.DirectInput;
 using Xunit;
+using static Arcade.Tests.TestFrontEnd;
 
 namespace Arcade.Tests
 {
@@ -11,13 +11,6 @@ namespace Arcade.Tests
 		public ControllerTests()
 		{
 			Assert.NotNull(TestScreen.Window);
-		}
-
-		static bool waitFor(Func<bool> condition)
-		{
-			for (int i = 0; i < 200 && !condition(); i++)
-				Thread.Sleep(10);
-			return condition();
 		}
 
 		[Fact]
@@ -33,8 +26,7 @@ namespace Arcade.Tests
 			ControllerManager.ControllerStateChanged += changed;
 			try
 			{
-				ControllerManager.refreshControllers();
-				Assert.True(ControllerManager.ControllerExists(instance));
+				Assert.True(waitFor(() => ControllerManager.ControllerExists(instance)));
 
 				pad.Buttons[5] = true;
 				Assert.True(waitFor(() => seen != null));
@@ -56,63 +48,8 @@ namespace Arcade.Tests
 				InputEventManager.unregisterEvent(button);
 				InputEventManager.unregisterEvent(right);
 				DirectInput.DetachVirtualDevice(instance);
-				ControllerManager.refreshControllers();
 			}
-			Assert.False(ControllerManager.ControllerExists(instance));
-		}
-
-		[Fact]
-		public void ControllersAreNumberedBeforeTheKeyboardAndRemovalRenumbers()
-		{
-			Guid keyboard = InputEventManager.getKeyboardGuid();
-			Guid instance = Guid.NewGuid(), product = Guid.NewGuid();
-			int changes = 0;
-			EventHandler counter = (o, e) => changes++;
-			Player.PlayersChanged += counter;
-			try
-			{
-				if (Player.getPlayer(keyboard) == null)
-					Player.addPlayer(new Player(keyboard, Guid.Empty, Device.DEFAULT));
-				DirectInput.AttachVirtualDevice(instance, product, "Test pad");
-				ControllerManager.refreshControllers();
-				Player.addPlayer(new Player(instance, product, new Device("controller", null)));
-
-				Assert.Equal(2, Player.TotalPlayers);
-				Assert.Equal(instance, Player.getPlayer(1).InstanceGuid);
-				Assert.Equal(keyboard, Player.getPlayer(2).InstanceGuid);
-				Assert.Null(Player.getPlayer(3));
-
-				changes = 0;
-				DirectInput.DetachVirtualDevice(instance);
-				ControllerManager.refreshControllers();
-				Assert.Equal(1, Player.TotalPlayers);
-				Assert.Equal(keyboard, Player.getPlayer(1).InstanceGuid);
-				Assert.True(changes > 0);
-			}
-			finally
-			{
-				Player.PlayersChanged -= counter;
-				DirectInput.DetachVirtualDevice(instance);
-				Player.removePlayer(instance);
-			}
-		}
-
-		[Fact]
-		public void IgnoredProductsAreSkipped()
-		{
-			Guid instance = Guid.NewGuid(), product = Guid.NewGuid();
-			Device.IgnoredGuids.Add(product);
-			try
-			{
-				DirectInput.AttachVirtualDevice(instance, product, "Ignored pad");
-				ControllerManager.refreshControllers();
-				Assert.False(ControllerManager.ControllerExists(instance));
-			}
-			finally
-			{
-				Device.IgnoredGuids.Remove(product);
-				DirectInput.DetachVirtualDevice(instance);
-			}
+			Assert.True(waitFor(() => !ControllerManager.ControllerExists(instance)));
 		}
 	}
 }

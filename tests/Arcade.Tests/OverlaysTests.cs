@@ -54,7 +54,7 @@ namespace Arcade.Tests
 		public void NotificationsCloseOnTheirTimeout()
 		{
 			bool closed = false;
-			DialogBox notification = DialogBox.CreateNotification("Note", "text", 100);
+			DialogBox notification = DialogBox.CreateNotification("Note", "text", 2000);
 			notification.Closed += (o, e) => closed = true;
 			Assert.True(waitFor(() => closed));
 		}

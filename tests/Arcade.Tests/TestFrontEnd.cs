@@ -52,16 +52,21 @@ namespace Arcade.Tests
 		}
 
 		/// <summary>
-		/// Back to the root list, the menu's input context, nothing over it.
+		/// Back to the root list, the menu's input context, nothing over it, no list move under way
+		/// (other tests fire controls that the menu also hears).
 		/// </summary>
 		static void home(FrontEnd frontEnd)
 		{
+			Assert.True(waitFor(() => field<int>(frontEnd.List, "moveCount") == 0), "list still moving");
+			Semaphore moving = field<Semaphore>(frontEnd.List, "animationTimingLock");
+			moving.WaitOne();
+			moving.Release();
 			while (SubMenuIndicator.InSubMenu)
 				frontEnd.leaveSubMenu();
 			if (frontEnd.SettingsWindow != null)
 				frontEnd.SettingsWindow.close();
 			InputEventManager.Filter = InputEventManager.FILTER.MAIN;
-			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked));
+			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked), "controls still locked");
 		}
 
 		public static bool waitFor(Func<bool> condition, int milliseconds = 8000)

@@ -22,8 +22,11 @@ namespace Arcade.Tests
 		{
 			lock (typeof(TestScreen))
 			{
+				// A frame already under way ends before D2DDraw's shared target is taken.
 				Window.Paused = true;
-				Thread.Sleep(50);
+				Semaphore renderLock = TestFrontEnd.field<Semaphore>(Window, "renderLock");
+				renderLock.WaitOne();
+				renderLock.Release();
 				var factory = new SlimDX.Direct2D.Factory(SlimDX.Direct2D.FactoryType.SingleThreaded, SlimDX.Direct2D.DebugLevel.None);
 				var target = new SlimDX.Direct2D.WindowRenderTarget(factory, new SlimDX.Direct2D.RenderTargetProperties(),
 					new SlimDX.Direct2D.WindowRenderTargetProperties() { Handle = IntPtr.Zero, PixelSize = new Size(width, height) });
