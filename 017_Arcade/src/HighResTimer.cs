@@ -51,13 +51,17 @@ namespace Arcade
         public void Start()
         {
             // A second Start while running is a no-op, so begin/end period calls stay paired.
+            // Start and Stop come from several threads (D2DWindow.Dirty), so they take turns.
+            lock (this)
+            {
             if (timerID != 0) return;
 
             // Raises the system timer resolution to 1 ms; Stop undoes it with timeEndPeriod(1).
             timeBeginPeriod(1);
 
-            this.timerEventHandler = new TimerEventHandler(TimerHandler);
+            this.timerEventHandler = this.timerEventHandler ?? new TimerEventHandler(TimerHandler);
             this.timerID = timeSetEvent(interval, 0, this.timerEventHandler, IntPtr.Zero, TIME_PERIODIC);
+            }
         }
 
         void TimerHandler(int id, int msg, IntPtr user, int dw1, int dw2)
@@ -70,12 +74,16 @@ namespace Arcade
 
         public void Stop()
         {
-            if (timerID == 0) return;
+            int id;
+            lock (this)
+            {
+                id = timerID;
+                this.timerID = 0;
+            }
+            if (id == 0) return;
 
-            timeKillEvent(this.timerID);
+            timeKillEvent(id);
             timeEndPeriod(1);
-
-            this.timerID = 0;
         }
 
         public bool IsEnabled

@@ -26,7 +26,8 @@ namespace Arcade.Tests
 			ControllerManager.ControllerStateChanged += changed;
 			try
 			{
-				Assert.True(waitFor(() => ControllerManager.ControllerExists(instance)));
+				// A player is made once the controller is added with its first state.
+				Assert.True(waitFor(() => Player.getPlayer(instance) != null));
 
 				pad.Buttons[5] = true;
 				Assert.True(waitFor(() => seen != null));

@@ -169,6 +169,7 @@ namespace Arcade.Tests
 		{
 			// The window draws on its timer for as long as the process runs, as when it is started.
 			dxTest = new DXTestWindow();
+			AppDomain.CurrentDomain.ProcessExit += (o, e) => field<HighResTimer>(dxTest, "renderTimer").Stop();
 			{
 				var target = field<SlimDX.Direct2D.RenderTarget>(dxTest, "renderTarget");
 				typeof(DXTestWindow).GetMethod("renderFrame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { typeof(object) }, null)

@@ -45,6 +45,8 @@ namespace Arcade.Tests
 					File.WriteAllText(Settings, Regex.Replace(File.ReadAllText(Settings), "accepted=.(true|false).", "accepted=\"true\""));
 					Cabinet = new TestForm();
 					frontEnd = new FrontEnd(Settings, Cabinet);
+					// As when the program closes, drawing ends before Mono finalizes what it draws with.
+					AppDomain.CurrentDomain.ProcessExit += (o, e) => frontEnd.Window.Dispose();
 				}
 				home(frontEnd);
 				return frontEnd;
