@@ -63,6 +63,8 @@ namespace Arcade.Tests
 		public void DialogsAnswerWithButton1AndChooseWithLeftAndRight()
 		{
 			string answer = null;
+			// As under the EULA, the menu does not hear the keys that answer a dialog.
+			InputEventManager.Filter = InputEventManager.FILTER.DEVICE_ALL;
 			DialogBox message = DialogBox.CreateMessageBox("Message", "text");
 			message.Triggered += (o, e) => answer = ((DialogBoxResult)e).Result;
 			Cabinet.press(Keys.Enter);
@@ -100,6 +102,7 @@ namespace Arcade.Tests
 		public void DecliningTheEulaLeavesTheContactMessageUp()
 		{
 			bool declined = false;
+			InputEventManager.Filter = InputEventManager.FILTER.DEVICE_ALL;
 			Eula eula = new Eula(string.Join("\n", Enumerable.Range(1, 70)), new PointF(320, 240), 12);
 			eula.Declined += (o, e) => declined = true;
 			Cabinet.press(Keys.Right);
