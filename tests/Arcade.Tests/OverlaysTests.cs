@@ -175,8 +175,6 @@ namespace Arcade.Tests
 			AppDomain.CurrentDomain.ProcessExit += (o, e) => field<HighResTimer>(dxTest, "renderTimer").Stop();
 			{
 				var target = field<SlimDX.Direct2D.RenderTarget>(dxTest, "renderTarget");
-				typeof(DXTestWindow).GetMethod("renderFrame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { typeof(object) }, null)
-					.Invoke(dxTest, new object[] { null });
 				Assert.True(waitFor(() =>
 				{
 					using (Bitmap frame = target.GetFrameCopy())

@@ -73,9 +73,11 @@ namespace Arcade.Tests
 
 		public static bool waitFor(Func<bool> condition, int milliseconds = 8000)
 		{
-			for (int waited = 0; waited < milliseconds && !condition(); waited += 20)
+			// A list read while the program's own threads change it counts as not yet.
+			Func<bool> holds = () => { try { return condition(); } catch (InvalidOperationException) { return false; } };
+			for (int waited = 0; waited < milliseconds && !holds(); waited += 20)
 				Thread.Sleep(20);
-			return condition();
+			return holds();
 		}
 
 		public static void select(FrontEnd frontEnd, string title)
