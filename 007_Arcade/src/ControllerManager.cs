@@ -404,7 +404,7 @@ namespace Arcade
 
         /// <summary>
         /// Runs on a timer thread every millisecond. The timer is switched off while polling so
-        /// elapsed events do not overlap, and back on in the finally block.
+        /// elapsed events do not overlap, and back on in the finally block unless disposed.
         /// </summary>
         private void pollInputs(Object sender, ElapsedEventArgs eventArgs)
         {
@@ -462,7 +462,7 @@ namespace Arcade
                 {
                     Logger.Log("ControllerManager.pollInputs(): error releasing joysick lock - " + ex2.Message, Logger.FILTER.ERROR, false);
                 }
-                pollTimer.Enabled = true;
+                pollTimer.Enabled = !disposed;
             }
             // Events are raised after the lock is released so handlers that call back into this
             // class do not wait on the joystick lock.

@@ -45,8 +45,8 @@ namespace Arcade.Tests
 					File.WriteAllText(Settings, Regex.Replace(File.ReadAllText(Settings), "accepted=.(true|false).", "accepted=\"true\""));
 					Cabinet = new TestForm();
 					frontEnd = new FrontEnd(Settings, Cabinet);
-					// As when the program closes, drawing ends before Mono finalizes what it draws with.
-					AppDomain.CurrentDomain.ProcessExit += (o, e) => frontEnd.Window.Dispose();
+					// Closed as the program closes it, so drawing and polling end before Mono shuts down.
+					AppDomain.CurrentDomain.ProcessExit += (o, e) => typeof(FrontEnd).GetMethod("close", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frontEnd, null);
 				}
 				home(frontEnd);
 				return frontEnd;
