@@ -60,15 +60,23 @@ namespace Arcade.Tests
 		static void home(FrontEnd frontEnd)
 		{
 			Assert.True(waitFor(() => field<int>(frontEnd.List, "moveCount") == 0), "list still moving");
-			Semaphore moving = field<Semaphore>(frontEnd.List, "animationTimingLock");
-			moving.WaitOne();
-			moving.Release();
+			waitOut(frontEnd.List, "animationTimingLock");
 			while (SubMenuIndicator.InSubMenu)
 				frontEnd.leaveSubMenu();
 			if (frontEnd.SettingsWindow != null)
 				frontEnd.SettingsWindow.close();
 			InputEventManager.Filter = InputEventManager.FILTER.MAIN;
 			Assert.True(waitFor(() => !InputEventManager.ControlsAreLocked), "controls still locked");
+		}
+
+		/// <summary>
+		/// Takes the owner's lock and gives it back, so whatever was running under it has ended.
+		/// </summary>
+		public static void waitOut(object owner, string lockName)
+		{
+			Semaphore held = field<Semaphore>(owner, lockName);
+			held.WaitOne();
+			held.Release();
 		}
 
 		public static bool waitFor(Func<bool> condition, int milliseconds = 8000)

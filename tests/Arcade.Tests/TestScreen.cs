@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Threading;
 
 namespace Arcade.Tests
 {
@@ -24,9 +23,7 @@ namespace Arcade.Tests
 			{
 				// A frame already under way ends before D2DDraw's shared target is taken.
 				Window.Paused = true;
-				Semaphore renderLock = TestFrontEnd.field<Semaphore>(Window, "renderLock");
-				renderLock.WaitOne();
-				renderLock.Release();
+				TestFrontEnd.waitOut(Window, "renderLock");
 				var factory = new SlimDX.Direct2D.Factory(SlimDX.Direct2D.FactoryType.SingleThreaded, SlimDX.Direct2D.DebugLevel.None);
 				var target = new SlimDX.Direct2D.WindowRenderTarget(factory, new SlimDX.Direct2D.RenderTargetProperties(),
 					new SlimDX.Direct2D.WindowRenderTargetProperties() { Handle = IntPtr.Zero, PixelSize = new Size(width, height) });
