@@ -29,9 +29,13 @@ namespace Arcade
 		/// </summary>
 		public void addMessage(String message)
 		{
+			// Messages come from the logger's thread while Render copies the queue on the timer's.
+			lock (messages)
+			{
 			messages?.Enqueue(message);
 			if (messages.Count > this.maxLines)
 				dropLastMessage();
+			}
 		}
 
 		/// <summary>
@@ -46,7 +50,9 @@ namespace Arcade
 		public void Render()
 		{
 			// Copies the queue so drawing works on a snapshot.
-			List<String> messageList = messages.ToList();
+			List<String> messageList;
+			lock (messages)
+				messageList = messages.ToList();
 
 			float yOffset = 0;
 			foreach (String message in messageList)
