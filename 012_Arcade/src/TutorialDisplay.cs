@@ -24,6 +24,7 @@ namespace Arcade
         private LinkedList<String> images = new LinkedList<string>();
         private HighResTimer animationFinished;
         private HighResTimer frameChange = new HighResTimer(10);
+        private bool frameDue;
         private Semaphore imagesLock = new Semaphore(1, 1);
 
         /// <summary>
@@ -187,7 +188,7 @@ namespace Arcade
                     {
                         if (ImageAnimator.CanAnimate(AnimatedBuffer))
                         {
-                            ImageAnimator.StopAnimate(AnimatedBuffer, null);
+                            ImageAnimator.StopAnimate(AnimatedBuffer, OnFrameDue);
                             frameChange.Stop();
                         }
 
@@ -241,7 +242,7 @@ namespace Arcade
                     {
                         if (ImageAnimator.CanAnimate(AnimatedBuffer))
                         {
-                            ImageAnimator.StopAnimate(AnimatedBuffer, null);
+                            ImageAnimator.StopAnimate(AnimatedBuffer, OnFrameDue);
                             frameChange.Stop();
                         }
 
@@ -302,7 +303,9 @@ namespace Arcade
                         animationFinished.Start();
                     }
 
-                    ImageAnimator.Animate(AnimatedBuffer, null);
+                    // Mono's animator calls the handler at each frame's time without a null check,
+                    // and its UpdateFrames moves a frame on every call: a tick moves one once it is due.
+                    ImageAnimator.Animate(AnimatedBuffer, OnFrameDue);
                     frameChange.Start();
                 }
                 else
@@ -358,11 +361,17 @@ namespace Arcade
         {
             lockImages(() =>
             {
-                if (AnimatedBuffer != null && ImageAnimator.CanAnimate(AnimatedBuffer))
+                if (AnimatedBuffer != null && ImageAnimator.CanAnimate(AnimatedBuffer) && frameDue)
                 {
+                    frameDue = false;
                     ImageAnimator.UpdateFrames(AnimatedBuffer);
                 }
             });
+        }
+
+        private void OnFrameDue(object sender, EventArgs eventArgs)
+        {
+            frameDue = true;
         }
 
         private void OnNextImage()

@@ -23,6 +23,7 @@ namespace Arcade
 
         private string instructionalImage = @"controls/musicPlayerInstructions.gif";
         private HighResTimer frameChange = new HighResTimer(20);
+        private bool frameDue;
 
         private Bitmap animatedBuffer = null;
         private Semaphore imageLock = new Semaphore(1, 1);
@@ -130,6 +131,11 @@ namespace Arcade
         public float MaxWidth { get; set; }
         public float MaxHeight { get; set; }
 
+        private void OnFrameDue(object sender, System.EventArgs eventArgs)
+        {
+            frameDue = true;
+        }
+
         private void OnFrameChanged(object sender, System.EventArgs eventArgs)
         {
             try
@@ -138,8 +144,9 @@ namespace Arcade
                 // The semaphore keeps each of them working on the bitmap one at a time.
                 imageLock.WaitOne();
 
-                if (animatedBuffer != null && ImageAnimator.CanAnimate(animatedBuffer))
+                if (animatedBuffer != null && ImageAnimator.CanAnimate(animatedBuffer) && frameDue)
                 {
+                    frameDue = false;
                     ImageAnimator.UpdateFrames(animatedBuffer);
                 }
             }
@@ -159,7 +166,10 @@ namespace Arcade
                 {
                     if (ImageAnimator.CanAnimate(animatedBuffer))
                     {
-                        ImageAnimator.Animate(animatedBuffer, null);
+                        // Mono's animator calls the handler at each frame's time without a null
+                        // check, and its UpdateFrames moves a frame on every call: a tick moves one
+                        // once it is due.
+                        ImageAnimator.Animate(animatedBuffer, OnFrameDue);
                         frameChange.Start();
 
                         // Returning here leaves the timer running. The finally block still
@@ -190,7 +200,7 @@ namespace Arcade
                     {
                         // Only animatable images were registered with ImageAnimator, so only they
                         // are unregistered. Static images just have the timer stopped.
-                        ImageAnimator.StopAnimate(animatedBuffer, null);
+                        ImageAnimator.StopAnimate(animatedBuffer, OnFrameDue);
                         frameChange.Stop();
                         return;
                     }

@@ -34,7 +34,7 @@ namespace Arcade
         {
           if(ImageAnimator.CanAnimate(NewAnimatedImage))
           {
-            ImageAnimator.StopAnimate(NewAnimatedImage, null);
+            ImageAnimator.StopAnimate(NewAnimatedImage, OnFrameDue);
             frameChange.Stop();
           }
           NewAnimatedImage.Dispose();
@@ -77,7 +77,7 @@ namespace Arcade
         {
           if(ImageAnimator.CanAnimate(AnimatedBuffer))
           {
-            ImageAnimator.StopAnimate(AnimatedBuffer, null);
+            ImageAnimator.StopAnimate(AnimatedBuffer, OnFrameDue);
             frameChange.Stop();
           }
           AnimatedBuffer.Dispose();
@@ -135,7 +135,9 @@ namespace Arcade
         {
           if(ImageAnimator.CanAnimate(AnimatedBuffer))
           {
-            ImageAnimator.Animate(AnimatedBuffer, null);
+            // Mono's animator calls the handler at each frame's time without a null check, and its
+            // UpdateFrames moves a frame on every call: the frame timer moves one once it is due.
+            ImageAnimator.Animate(AnimatedBuffer, OnFrameDue);
             frameChange.Start();
           }
           else
@@ -157,14 +159,22 @@ namespace Arcade
       drawFinalBuffer();
     }
 
+    private void OnFrameDue(object sender, EventArgs eventArgs)
+    {
+      frameDue = true;
+    }
+
     private void drawFinalBuffer()
     {
       // Update the frame data.
       try
       {
         imageLock.WaitOne();
-        if(AnimatedBuffer != null && ImageAnimator.CanAnimate(AnimatedBuffer))
+        if(AnimatedBuffer != null && ImageAnimator.CanAnimate(AnimatedBuffer) && frameDue)
+        {
+          frameDue = false;
           ImageAnimator.UpdateFrames(AnimatedBuffer);
+        }
       }
       finally
       {
@@ -176,6 +186,7 @@ namespace Arcade
     private Semaphore newImageLock = new Semaphore(1, 1);
 
     private HighResTimer frameChange = new HighResTimer(50);
+    private bool frameDue;
 
     private string fileName;
 

@@ -385,16 +385,19 @@ namespace SlimDX.Direct2D
             DrawString(text, textFormat, layoutRectangle, defaultBrush, false);
         }
 
-        /// <summary>Draws the bitmap stretched over the rectangle, with opacity from 0 to 1.</summary>
+        /// <summary>
+        /// Draws the bitmap stretched over the rectangle, with opacity from 0 to 1. Like Direct2D, an empty
+        /// or non-finite rectangle draws nothing (GDI+ would leave its Graphics failed for good).
+        /// </summary>
         public void DrawBitmap(Bitmap bitmap, RectangleF destinationRectangle, float opacity)
         {
             if (bitmap == null)
                 throw new ArgumentNullException("bitmap");
-            if (!(opacity > 0f))
+            RectangleF r = destinationRectangle;
+            if (!(opacity > 0f) || r.Width == 0f || r.Height == 0f || !IsFinite(r.Left + r.Top + r.Right + r.Bottom))
                 return;
 
             Gdi.Bitmap image = bitmap.Image;
-            RectangleF r = destinationRectangle;
             PointF[] corners = { new PointF(r.Left, r.Top), new PointF(r.Right, r.Top), new PointF(r.Left, r.Bottom) };
 
             Draw(g =>
@@ -470,6 +473,11 @@ namespace SlimDX.Direct2D
                 throw new ArgumentNullException("brush");
 
             return brush.GdiColor;
+        }
+
+        private static bool IsFinite(float value)
+        {
+            return !float.IsNaN(value) && !float.IsInfinity(value);
         }
 
         private static RectangleF Normalize(float left, float top, float right, float bottom)

@@ -43,7 +43,7 @@ namespace Arcade.Tests
 		[Fact]
 		public void BrowsingMovesOneEntryThroughTheFilteredSortedList()
 		{
-			Assert.Equal(new[] { "Arcade Games", "Asteroid Belt", "Broken Game", "Credits", "Tutorial" }, titles(frontEnd.List.GameList));
+			Assert.Equal(new[] { "Arcade Games", "Asteroid Belt", "Broken Game", "Credits", "Tutorial", "Vintage Console" }, titles(frontEnd.List.GameList));
 			select(frontEnd, "Broken Game");
 			Cabinet.press(Keys.Down);
 			Assert.True(waitFor(() => frontEnd.List.GameList.SelectedGameEntry.Title == "Credits"));
@@ -110,6 +110,46 @@ namespace Arcade.Tests
 			var panel = field<List<ControlsDisplay.Standard>>(frontEnd.Controls, "visibleControls").First();
 			var controls = field<System.Collections.IDictionary>(panel, "displayedControls");
 			Assert.Equal("Fire", controls["button1"].GetType().GetField("text").GetValue(controls["button1"]));
+		}
+
+		[Fact]
+		public void AnAnimatedScreenshotShowsItsFramesInTurn()
+		{
+			select(frontEnd, "Arcade Games");
+			frontEnd.activate(frontEnd.List.GameList.SelectedGameEntry);
+			select(frontEnd, "Galaxy Run");
+			Assert.True(waitFor(() => !frontEnd.SelectedGame.screenshot.NewImage && frontEnd.SelectedGame.screenshot.AnimatedBuffer != null));
+			var target = field<SlimDX.Direct2D.RenderTarget>(frontEnd.Window, "renderTarget");
+			var seen = new HashSet<int>();
+			Assert.True(waitFor(() =>
+			{
+				RectangleF shot = frontEnd.SelectedGame.screenshot.DrawingArea;
+				using (Bitmap frame = target.GetFrameCopy())
+					seen.Add(frame.GetPixel((int)(shot.X + shot.Width / 2), (int)(shot.Y + shot.Height / 2)).ToArgb());
+				return seen.Contains(Color.Red.ToArgb()) && seen.Contains(Color.Blue.ToArgb());
+			}), frontEnd.SelectedGame.screenshot.DrawingArea + " " + string.Join(",", seen.Select(c => c.ToString("X"))));
+		}
+
+		[Fact]
+		public void AMachineWithoutAScreenshotAreaKeepsTheFramesComing()
+		{
+			int frames = 0;
+			var counter = new Broken(() => frames++) { Depth = 8 };
+			frontEnd.Window.addRenderable(counter);
+			try
+			{
+				select(frontEnd, "Vintage Console");
+				frontEnd.activate(frontEnd.List.GameList.SelectedGameEntry);
+				Assert.Equal("blink", frontEnd.List.GameList.SelectedGameEntry.Title);
+				Assert.True(waitFor(() => !frontEnd.SelectedGame.screenshot.NewImage));
+				int drawn = frames;
+				Assert.True(waitFor(() => frames > drawn + 10));
+				Assert.Contains(frontEnd.SelectedGame, field<SortedList<float, iDXRenderable>>(frontEnd.Window, "orderedRenderables").Values);
+			}
+			finally
+			{
+				frontEnd.Window.removeRenderable(counter);
+			}
 		}
 
 		[Fact]
