@@ -814,6 +814,9 @@ namespace Arcade
 
                         output += "</" + Name + ">";
                         lines.Add(output);
+                        // A text-only element's trailing comments follow its closing tag.
+                        if (subelements.Count == 0)
+                            lines.AddRange(commentsAfter.Select(comment => "<!--" + comment + "-->"));
                     }
                     else
                     {

@@ -127,7 +127,7 @@ namespace Arcade
                     {
                         // Strips the source prefix, e.g. source "games" and file "games\x\a.rom"
                         // give "\x\a.rom", then the leading slash is removed below.
-                        string subDirectory = file.Replace(source, "");
+                        string subDirectory = file.Substring(source.Length);
                         if (subDirectory[0] == '\\' || subDirectory[0] == '/')
                         {
                             subDirectory = subDirectory.Remove(0, 1);

@@ -359,6 +359,8 @@ namespace Arcade
         {
             //create the parameters
             NCalc.Expression calculateExpr = new NCalc.Expression(expression, EvaluateOptions.IgnoreCase);
+            // IgnoreCase covers function names only; parameter names match through the dictionary.
+            calculateExpr.Parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             if (elementParameters != null)
             {
                 foreach (KeyValuePair<string, object> parameter in elementParameters)

@@ -7,6 +7,7 @@
  * "not done" (false, 0, DISP_CHANGE Failed = -1).
  */
 #include <dlfcn.h>
+#include <errno.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -31,35 +32,15 @@ static int next_id = 1;
 
 int timeKillEvent(int id);
 
-/* A Windows timer thread never keeps a process alive. Mono waits at exit for every thread that
- * has run managed code, and parks for good a thread that calls in while it shuts down; so after
- * each callback the timer thread leaves the runtime again (the next callback joins it anew), and
- * it makes no callback once the runtime shuts down. Outside Mono these functions are not found
- * and nothing is done. */
+/* A Windows timer thread never keeps a process alive. A thread that calls into Mono stays known to
+ * it as a background thread: sleeping outside managed code it holds up no collection, and at exit
+ * the runtime does not wait for it. It makes no callback once the runtime shuts down (a thread that
+ * calls in then is parked for good). Outside Mono the function is not found and never asked. */
 static int (*shutting_down)(void);
-static void *(*enter_unsafe)(void **);
-static void *(*root_domain)(void);
-static void *(*thread_attach)(void *);
-static void (*thread_detach)(void *);
 
 static void look_up_runtime(void)
 {
 	shutting_down = (int (*)(void))dlsym(RTLD_DEFAULT, "mono_runtime_is_shutting_down");
-	enter_unsafe = (void *(*)(void **))dlsym(RTLD_DEFAULT, "mono_threads_enter_gc_unsafe_region");
-	root_domain = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_get_root_domain");
-	thread_attach = (void *(*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_attach");
-	thread_detach = (void (*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_detach");
-}
-
-static void leave_runtime(void)
-{
-	if (enter_unsafe != NULL && root_domain != NULL && thread_attach != NULL && thread_detach != NULL) {
-		/* The callback leaves the thread GC-safe; it must be running managed state (and know its
-		 * domain, which attaching an attached thread sets) before it may detach. */
-		void *stackdata;
-		enter_unsafe(&stackdata);
-		thread_detach(thread_attach(root_domain()));
-	}
 }
 
 static void *timer_loop(void *arg)
@@ -74,13 +55,16 @@ static void *timer_loop(void *arg)
 			next.tv_nsec -= 1000000000L;
 			next.tv_sec++;
 		}
-		clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &next, NULL);
+		/* The runtime's signals wake the thread: one that stops it for a collection sends it back
+		 * to sleep, the one that ends it at exit lets it leave. */
+		while (clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &next, NULL) == EINTR
+		       && !(shutting_down != NULL && shutting_down()))
+			;
 		pthread_mutex_lock(&t->ticking);
 		if (shutting_down != NULL && shutting_down())
 			t->running = 0;
 		if (t->running) {
 			t->callback(t->id, 0, t->user, 0, 0);
-			leave_runtime();
 		}
 		pthread_mutex_unlock(&t->ticking);
 	}

@@ -45,6 +45,26 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void CopyingWithoutTheSourcePathCutsOnlyTheLeadingSource()
+		{
+			// A relative source, as callers give it, whose name stands again inside the tree.
+			FileSystem.checkAndCreateParentDirectory("roms/roms/a.rom");
+			File.WriteAllText("roms/roms/a.rom", "a");
+			File.WriteAllText("roms/romset.zip", "z");
+			string flat = tempFolder() + "/";
+			try
+			{
+				FileSystem.copyDirectory("roms", flat, false);
+				Assert.Equal("z", File.ReadAllText(flat + "romset.zip"));
+				Assert.Equal("a", File.ReadAllText(flat + "roms/a.rom"));
+			}
+			finally
+			{
+				Directory.Delete("roms", true);
+			}
+		}
+
+		[Fact]
 		public void FilesAreListedMovedAndRemoved()
 		{
 			string source = sourceTree();

@@ -53,6 +53,17 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void ACommentAfterATextOnlyElementIsWrittenAfterIt()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "managed-" + Guid.NewGuid() + ".xml");
+			File.WriteAllText(file, "<machine><romFolder>roms/nes</romFolder><!-- second folder is optional --></machine>");
+			ManagedFiles.addFile(file, true);
+			ManagedFiles.getFile(file).writeFile();
+			ManagedFiles.dropFile(file);
+			Assert.Contains("<romFolder>roms/nes</romFolder>\n <!-- second folder is optional -->", File.ReadAllText(file).Replace("\r", ""));
+		}
+
+		[Fact]
 		public void ReadOnlyFilesRefuseToOverwriteThemselves()
 		{
 			string file = sampleFile();

@@ -33,6 +33,35 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void ExpressionNamesMatchWhateverTheirCase()
+		{
+			var own = new Dictionary<string, object> { { "x", 1 } };
+			var parent = new Dictionary<string, object> { { "x", 10 } };
+			Assert.Equal(11.0, Convert.ToDouble(Utility.evaluateExpression("[X] + [P.X]", own, parent)));
+		}
+
+		[Fact]
+		public void ASleepingTimerHoldsUpNoCollection()
+		{
+			const int period = 2000;
+			var timer = new HighResTimer(period);
+			var ticked = new ManualResetEventSlim();
+			timer.Elapsed += (o, e) => ticked.Set();
+			timer.Start();
+			try
+			{
+				Assert.True(ticked.Wait(period * 2));
+				var collecting = System.Diagnostics.Stopwatch.StartNew();
+				GC.Collect();
+				Assert.True(collecting.ElapsedMilliseconds < period / 4, "the collection took " + collecting.ElapsedMilliseconds + " ms");
+			}
+			finally
+			{
+				timer.Stop();
+			}
+		}
+
+		[Fact]
 		public void LockedActionHoldsTheSemaphoreAndAlwaysReleasesIt()
 		{
 			Semaphore semaphore = new Semaphore(1, 1);
