@@ -116,8 +116,13 @@ namespace Arcade
 		private void close()
 		{
 			controllerRefresh?.Dispose();
+			loadingTimer?.Dispose();
 			Window.stop(this, EventArgs.Empty);
 			Window.Dispose();
+			List.stop(this, EventArgs.Empty);
+			SelectedGame.stop(this, EventArgs.Empty);
+			Tutorial?.stop();
+			Player.MediaPlayer.stop();
 			ControllerManager.dispose();
 			ProcessManager.stopAllStarted();
 			Logger.stop();
