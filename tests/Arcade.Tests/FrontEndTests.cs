@@ -119,13 +119,15 @@ namespace Arcade.Tests
 			frontEnd.activate(frontEnd.List.GameList.SelectedGameEntry);
 			select(frontEnd, "Galaxy Run");
 			Assert.True(waitFor(() => !frontEnd.SelectedGame.screenshot.NewImage && frontEnd.SelectedGame.screenshot.AnimatedBuffer != null));
-			var target = field<SlimDX.Direct2D.RenderTarget>(frontEnd.Window, "renderTarget");
 			var seen = new HashSet<int>();
 			Assert.True(waitFor(() =>
 			{
-				RectangleF shot = frontEnd.SelectedGame.screenshot.DrawingArea;
-				using (Bitmap frame = target.GetFrameCopy())
+				// The selected game alone, so no overlay lies over its screenshot.
+				using (Bitmap frame = TestScreen.Frame(() => frontEnd.SelectedGame.Render()))
+				{
+					RectangleF shot = frontEnd.SelectedGame.screenshot.DrawingArea;
 					seen.Add(frame.GetPixel((int)(shot.X + shot.Width / 2), (int)(shot.Y + shot.Height / 2)).ToArgb());
+				}
 				return seen.Contains(Color.Red.ToArgb()) && seen.Contains(Color.Blue.ToArgb());
 			}), frontEnd.SelectedGame.screenshot.DrawingArea + " " + string.Join(",", seen.Select(c => c.ToString("X"))));
 		}
