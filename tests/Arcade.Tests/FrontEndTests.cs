@@ -118,7 +118,7 @@ namespace Arcade.Tests
 			select(frontEnd, "Arcade Games");
 			frontEnd.activate(frontEnd.List.GameList.SelectedGameEntry);
 			select(frontEnd, "Galaxy Run");
-			Assert.True(waitFor(() => !frontEnd.SelectedGame.screenshot.NewImage && frontEnd.SelectedGame.screenshot.AnimatedBuffer != null));
+			Assert.True(waitFor(() => !frontEnd.SelectedGame.screenshot.NewImage && ImageAnimator.CanAnimate(frontEnd.SelectedGame.screenshot.AnimatedBuffer)));
 			var seen = new HashSet<int>();
 			Assert.True(waitFor(() =>
 			{

@@ -30,7 +30,10 @@ namespace Arcade.Tests
 
 		public static TestForm Cabinet { get; private set; }
 
-		public static FrontEnd Get()
+		/// <summary>
+		/// The front end, started on first use; home unless a test draws what it left on screen.
+		/// </summary>
+		public static FrontEnd Get(bool goHome = true)
 		{
 			lock (typeof(TestFrontEnd))
 			{
@@ -48,7 +51,8 @@ namespace Arcade.Tests
 					// Closed as the program closes it, so drawing and polling end before Mono shuts down.
 					AppDomain.CurrentDomain.ProcessExit += (o, e) => typeof(FrontEnd).GetMethod("close", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frontEnd, null);
 				}
-				home(frontEnd);
+				if (goHome)
+					home(frontEnd);
 				return frontEnd;
 			}
 		}

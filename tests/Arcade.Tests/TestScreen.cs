@@ -14,7 +14,7 @@ namespace Arcade.Tests
 		/// </summary>
 		public static D2DWindow Window
 		{
-			get { return TestFrontEnd.Get().Window; }
+			get { return TestFrontEnd.Get(false).Window; }
 		}
 
 		public static Bitmap Frame(Action draw, int width = 640, int height = 480)
