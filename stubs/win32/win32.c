@@ -34,8 +34,9 @@ int timeKillEvent(int id);
 
 /* A Windows timer thread never keeps a process alive. A thread that calls into Mono stays known to
  * it as a background thread: sleeping outside managed code it holds up no collection, and at exit
- * the runtime does not wait for it. It makes no callback once the runtime shuts down (a thread that
- * calls in then is parked for good). Outside Mono the function is not found and never asked. */
+ * the runtime's abort signal wakes it and it leaves at once. It makes no callback once the runtime
+ * shuts down (a thread that calls in then is parked for good). Outside Mono the function is not
+ * found and never asked. */
 static int (*shutting_down)(void);
 
 static void look_up_runtime(void)
