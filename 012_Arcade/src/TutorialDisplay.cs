@@ -103,7 +103,7 @@ namespace Arcade
             registerInputs();
 
             // Each frame-timer tick asks ImageAnimator to move an animated image to its next
-            // frame.
+            // frame once that frame is due.
             frameChange.Elapsed += OnFrameChanged;
         }
 
