@@ -455,22 +455,22 @@ namespace Arcade
                 }
 
                 // Keeps the previous selection if it survived the filter, otherwise selects the
-                // first entry. The event fires while the semaphore is held, so handlers must not
+                // first entry. The event fires once the semaphore is released, so handlers may
                 // call methods that wait on it.
                 this.SelectedGameEntryNode = gameEntries.Find(this.SelectedGameEntry);
                 if (this.SelectedGameEntryNode == null)
                 {
                     this.SelectedGameEntryNode = gameEntries.First;
                 }
-
-                if (this.SelectedGameEntryNode != null)
-                {
-                    this.OnNewGameSelected(new SelectedGameChangedEventArgs(this.SelectedGameEntryNode.Value));
-                }
             }
             finally
             {
                 gameEntriesLock.Release();
+            }
+
+            if (this.SelectedGameEntryNode != null)
+            {
+                this.OnNewGameSelected(new SelectedGameChangedEventArgs(this.SelectedGameEntryNode.Value));
             }
             this.sort();
         }

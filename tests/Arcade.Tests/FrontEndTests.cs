@@ -52,6 +52,19 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void ASelectionHandlerMayReadTheListWhileItIsFiltered()
+		{
+			GameList list = GameList.CreateList();
+			list.addGameEntry(new GameEntryV2("Zap") { InternalCommand = "credits" });
+			list.addGameEntry(new GameEntryV2("Aim") { InternalCommand = "credits" });
+			var read = new List<string>();
+			list.NewGameSelected += (o, e) => read.AddRange(list.GameEntriesFromSelection(0, 1).Select(entry => entry.Title));
+			Assert.True(System.Threading.Tasks.Task.Run(() => list.filter()).Wait(5000));
+			Assert.Equal(new[] { "Aim", "Zap" }, titles(list));
+			Assert.Contains("Zap", read);
+		}
+
+		[Fact]
 		public void LetterJumpSelectsTheFirstTitleAtOrAfterTheLetter()
 		{
 			select(frontEnd, "Tutorial");
