@@ -173,10 +173,13 @@ namespace Arcade
                     moveCount = -maxMoveCount;
                 }
 
-                // A jump drops any queued animation and moves the underlying list straight away.
+                // A jump drops any queued animation, with the step under way and its finish
+                // trigger, and moves the underlying list straight away.
                 if (jump)
                 {
                     moveCount = 0;
+                    animationTiming.Reset();
+                    moveFinishedTrigger.Stop();
                     this.gameList.move(nGames, false);
                 }
                 else

@@ -52,6 +52,27 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void AJumpDuringAStepLeavesTheSelectionWhereItJumped()
+		{
+			select(frontEnd, "Broken Game");
+			int selections = 0;
+			EventHandler count = (o, e) => selections++;
+			frontEnd.List.GameList.NewGameSelected += count;
+			try
+			{
+				frontEnd.List.move(-1, false);
+				frontEnd.List.move(-2, true);
+				System.Threading.Thread.Sleep(1500);
+				Assert.Equal(1, selections);
+				Assert.Equal("Tutorial", frontEnd.List.GameList.SelectedGameEntry.Title);
+			}
+			finally
+			{
+				frontEnd.List.GameList.NewGameSelected -= count;
+			}
+		}
+
+		[Fact]
 		public void ASelectionHandlerMayReadTheListWhileItIsFiltered()
 		{
 			GameList list = GameList.CreateList();
