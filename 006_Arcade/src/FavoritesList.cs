@@ -59,23 +59,25 @@ namespace Arcade
         /// </summary>
         private void nextScreenshot(Object state)
         {
-            if (gameEntries.Count > 0)
+            // Picks from a copy taken under the list's semaphore, so entries added or removed on
+            // another thread meanwhile cannot move an index out of range.
+            iGameEntry[] entries = null;
+            Utility.lockedAction(gameEntriesLock, () => entries = gameEntries.ToArray());
+            if (entries.Length > 0)
             {
-                int index = random.Next(gameEntries.Count);
+                int index = random.Next(entries.Length);
                 int tries = 5;
                 while (tries > 0)
                 {
                     tries--;
-                    // ToArray copies the whole list on each access. Index stays in range only
-                    // while the list does not shrink between picks.
-                    if (!string.IsNullOrWhiteSpace(gameEntries.ToArray()[index].Screenshot) &&
-                        RandomScreenshot != gameEntries.ToArray()[index].Screenshot)
+                    if (!string.IsNullOrWhiteSpace(entries[index].Screenshot) &&
+                        RandomScreenshot != entries[index].Screenshot)
                     {
-                        this.RandomScreenshot = gameEntries.ToArray()[index].Screenshot;
+                        this.RandomScreenshot = entries[index].Screenshot;
                         this.OnScreenshotChanged();
                         break;
                     }
-                    index = random.Next(gameEntries.Count);
+                    index = random.Next(entries.Length);
                 }
             }
         }
@@ -115,6 +117,7 @@ namespace Arcade
                 return;
             }
             gameEntry.Favorite = true;
+            favoriteGameIds.Add(gameEntry.UniqueId);
             // The ID is written to the XML only if it is not already there, so adding the same
             // game twice leaves one element. The in-memory list still gets a second copy.
             var xmlFile = ManagedFiles.getFile(this.FavoritesFileName);
@@ -151,8 +154,7 @@ namespace Arcade
                 return;
             }
 
-            // The ID leaves the set here, but addGameEntry never adds to it, so gameIsFavorite
-            // only reflects IDs loaded at construction.
+            // The ID leaves the set here, as addGameEntry adds it, so gameIsFavorite follows both.
             favoriteGameIds.Remove(gameEntry.UniqueId);
 
             gameEntry.Favorite = false;

@@ -40,7 +40,7 @@ namespace Arcade
         /// A semaphore, not a lock, so it is not re-entrant. Code holding it must not call another
         /// method that waits on it.
         /// </summary>
-        private Semaphore gameEntriesLock = new System.Threading.Semaphore(1, 1);
+        protected Semaphore gameEntriesLock = new System.Threading.Semaphore(1, 1);
         protected LinkedList<iGameEntry> gameEntries = new LinkedList<iGameEntry>();
         private LinkedListNode<iGameEntry> selectedGameEntryNode;
 
