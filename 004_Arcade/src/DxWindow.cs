@@ -41,7 +41,7 @@ namespace Arcade
 			initialize(Handle);
 		}
 
-		bool rendering;
+		int rendering;
 		private System.Threading.Timer renderTimer;
 		private Stopwatch timeBetweenFrames;
 
@@ -89,18 +89,19 @@ namespace Arcade
 		{
 			if (Running == false)
 			{
-				// Stops further ticks, but the current tick still goes on to render.
-				this.renderTimer.Change(Timeout.Infinite, Timeout.Infinite);
+				// Releases the timer, so no further ticks come, and draws nothing with the
+				// released resources.
+				this.renderTimer.Dispose();
+				return;
 			}
 
-			if (this.rendering == false)
+			// Taken atomically, so a tick that overlaps a frame still drawing drops its frame.
+			if (Interlocked.CompareExchange(ref this.rendering, 1, 0) == 0)
 			{
-				this.rendering = true;
-
 				timeBetweenFrames.Stop();
 
 
-				Console.WriteLine("dxwindow render " + 1f / (this.timeBetweenFrames.ElapsedTicks / 3.3e6f) + ", " +
+				Console.WriteLine("dxwindow render " + 1f / (this.timeBetweenFrames.ElapsedTicks / (float)Stopwatch.Frequency) + ", " +
 				                  this.timeBetweenFrames.ElapsedTicks);
 				timeBetweenFrames.Reset();
 				timeBetweenFrames.Start();
@@ -110,7 +111,7 @@ namespace Arcade
 				
 
 				swapChain.Present(0, SlimDX.DXGI.PresentFlags.None);
-				this.rendering = false;
+				this.rendering = 0;
 			}
 			else
 			{
@@ -120,7 +121,7 @@ namespace Arcade
 
 		private void disposeDx(object sender, EventArgs eventArgs)
 		{
-			// Cleared first, so the next tick stops the timer.
+			// Cleared first, so the next tick releases the timer and draws nothing.
 			Running = false;
 
 			this.renderTarget.Dispose();
@@ -128,6 +129,7 @@ namespace Arcade
 			this.device.Dispose();
 			this.context.Dispose();
 			this.renderResource.Dispose();
+			this.bitmapTexture.Dispose();
 		}
 	}
 }
