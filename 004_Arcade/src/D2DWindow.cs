@@ -106,7 +106,7 @@ namespace Arcade
 
         /// <summary>
         /// Runs at construction and on every resize, and each run creates a new factory, target and
-        /// both timers.
+        /// both timers, releasing the previous factory and stopping the previous timers.
         /// </summary>
         private void initialize(IntPtr handle)
         {
@@ -117,6 +117,8 @@ namespace Arcade
                                                 PresentOptions = PresentOptions.Immediately,
                                             };
 
+            if (factory != null)
+                factory.Dispose();
             factory = new SlimDX.Direct2D.Factory(SlimDX.Direct2D.FactoryType.MultiThreaded, DebugLevel.Error);
 
             renderTargetProperties = new RenderTargetProperties
@@ -134,6 +136,8 @@ namespace Arcade
 			timeBetweenFrames = new Stopwatch();
 			timeBetweenFrames.Start();
 
+			if (renderTimer != null)
+				renderTimer.Stop();
 			renderTimer = new HighResTimer(20);
 
 			renderTimer.Elapsed += (object o, EventArgs e) => {
@@ -142,6 +146,8 @@ namespace Arcade
 
 			renderTimer.Start();
 
+			if (dirtyTimer != null)
+				dirtyTimer.Stop();
 			dirtyTimer = new HighResTimer(60000);
 			dirtyTimer.Elapsed += (object o, EventArgs e) =>
 			{

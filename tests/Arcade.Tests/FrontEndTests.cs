@@ -275,6 +275,26 @@ namespace Arcade.Tests
 			Assert.DoesNotContain(broken, field<SortedList<float, iDXRenderable>>(frontEnd.Window, "orderedRenderables").Values);
 		}
 
+		[Fact]
+		public void AResizeLeavesOneRenderTimerRunning()
+		{
+			HighResTimer before = field<HighResTimer>(frontEnd.Window, "renderTimer");
+			// Paused, a tick only stops and starts its timer again.
+			frontEnd.Window.Paused = true;
+			try
+			{
+				frontEnd.Window.updateSize(Cabinet.Handle, Cabinet.ClientSize.Width, Cabinet.ClientSize.Height, 96, 96);
+				System.Threading.Thread.Sleep(100);
+				Assert.False(before.IsEnabled);
+			}
+			finally
+			{
+				frontEnd.Window.Paused = false;
+			}
+			HighResTimer after = field<HighResTimer>(frontEnd.Window, "renderTimer");
+			Assert.True(waitFor(() => after.IsEnabled));
+		}
+
 		class Broken : iDXRenderable
 		{
 			Action render;
