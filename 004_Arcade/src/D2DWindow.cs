@@ -234,7 +234,7 @@ namespace Arcade
 						renderTarget.BeginDraw();
 						D2DDraw.RenderTarget = renderTarget;
 						D2DDraw.drawRectangle(new RectangleF(new PointF(0, 0), renderTarget.Size), 0.18f, 0.18f, 0.18f, 0.6f, 1.0f, true);
-						D2DDraw.RenderTarget = renderTarget;
+						D2DDraw.RenderTarget = null;
 						renderTarget.EndDraw();
 					}
 					catch (Exception e)
@@ -313,6 +313,13 @@ namespace Arcade
 					}
 				}
 
+				// A part that threw left the frame open: it is ended here, so the target is not
+				// left mid-draw and draw calls outside a frame do nothing.
+				if (D2DDraw.RenderTarget != null)
+				{
+					D2DDraw.RenderTarget = null;
+					renderTarget.EndDraw();
+				}
 
 				rendering = false;
 			}
@@ -379,6 +386,8 @@ namespace Arcade
 				return;
 
             disposed = true;
+            renderTimer.Stop();
+            dirtyTimer.Stop();
 
             try
             {

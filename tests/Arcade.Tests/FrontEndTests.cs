@@ -276,6 +276,26 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void APartThatThrowsEndsItsFrame()
+		{
+			var target = field<SlimDX.Direct2D.RenderTarget>(frontEnd.Window, "renderTarget");
+			bool thrown = false;
+			var broken = new Broken(() => { frontEnd.Window.Paused = true; thrown = true; throw new InvalidOperationException(); }) { Depth = 7 };
+			frontEnd.Window.addRenderable(broken);
+			try
+			{
+				Assert.True(waitFor(() => thrown));
+				waitOut(frontEnd.Window, "renderLock");
+				Assert.Null(D2DDraw.RenderTarget);
+				Assert.Null(field<Graphics>(target, "drawing"));
+			}
+			finally
+			{
+				frontEnd.Window.Paused = false;
+			}
+		}
+
+		[Fact]
 		public void AResizeLeavesOneRenderTimerRunning()
 		{
 			HighResTimer before = field<HighResTimer>(frontEnd.Window, "renderTimer");
