@@ -157,7 +157,7 @@ namespace Arcade
 
         public static void drawGdiBitmap(System.Drawing.Bitmap bitmap, RectangleF rectangle, float opacity = 1)
         {
-            if (bitmap == null)
+            if (RenderTarget == null || bitmap == null)
                 return;
 
             // Locking as 32bppPArgb gives premultiplied BGRA bytes, which match the B8G8R8A8
@@ -294,7 +294,8 @@ namespace Arcade
         public static SizeF measureString(string text, string fontFamilyName, float fontSize, float maxWidth = float.MaxValue,
                                               float maxHeight = float.MaxValue, bool centered = false)
         {
-            if (text == null || fontFamilyName == null)
+            // A non-positive size measures nothing, as drawText draws nothing.
+            if (text == null || fontFamilyName == null || fontSize <= 0)
                 return new SizeF();
 
             fontSize = fontSize > MaxFontSize ? MaxFontSize : fontSize;

@@ -167,6 +167,26 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void AGdiBitmapOutsideAFrameDrawsNothingAndStaysUnlocked()
+		{
+			frontEnd.Window.Paused = true;
+			try
+			{
+				waitOut(frontEnd.Window, "renderLock");
+				D2DDraw.RenderTarget = null;
+				using (Bitmap bitmap = new Bitmap(4, 4))
+				{
+					D2DDraw.drawGdiBitmap(bitmap, new RectangleF(0, 0, 4, 4));
+					bitmap.UnlockBits(bitmap.LockBits(new Rectangle(0, 0, 4, 4), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat));
+				}
+			}
+			finally
+			{
+				frontEnd.Window.Paused = false;
+			}
+		}
+
+		[Fact]
 		public void AMachineWithoutAScreenshotAreaKeepsTheFramesComing()
 		{
 			int frames = 0;
