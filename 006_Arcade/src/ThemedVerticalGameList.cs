@@ -24,9 +24,10 @@ namespace Arcade
             FontSize = theme.FontSize * globalFontScale; 
             GameTitleColor = theme.FontColor;
             SelectedGameTitleColor = theme.SelectedGameFontColor;
-            // Font scales above 1 widen the list by 70% of the scale, for example scale 2 makes it
-            // 1.4 times wider. Scales of 1 or below leave the width alone.
-            float listScaling = globalFontScale > 1.0f ? globalFontScale * 0.7f : 1.0f;
+            // Font scales above 1 widen the list by 70% of the scale's growth, for example scale 2
+            // makes it 1.7 times wider and 1.2 makes it 1.14 times wider. Scales of 1 or below
+            // leave the width alone.
+            float listScaling = globalFontScale > 1.0f ? globalFontScale * 0.7f + 0.3f : 1.0f;
             float listWidth = theme.GameListWidth * windowSize.Width * listScaling;
             float listMaxWidth = 0.6f * windowSize.Width; //currently more or less hard coded to a ratio
             // The width is capped at 60% of the window, for example 1152 on a 1920-wide window.

@@ -284,6 +284,23 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void AFontScaleAboveOneWidensTheList()
+		{
+			iTheme theme = frontEnd.Themes.getTheme("_default");
+			try
+			{
+				frontEnd.List.applyTheme(theme, new SizeF(640, 480), 1);
+				float width = frontEnd.List.Width;
+				frontEnd.List.applyTheme(theme, new SizeF(640, 480), 1.2f);
+				Assert.True(frontEnd.List.Width > width, frontEnd.List.Width + " <= " + width);
+			}
+			finally
+			{
+				frontEnd.applyTheme("_default");
+			}
+		}
+
+		[Fact]
 		public void ADrawingPartThatThrowsIsDroppedAndTheRestStillDraws()
 		{
 			int calls = 0;
