@@ -78,14 +78,15 @@ namespace Arcade
                 return;
             }
 
+            // A game renamed to an ignored name is no longer a game: only its old path is removed.
             if (GameFilesMonitor.IgnoredFileTypes.Contains(Path.GetExtension(renameArgs.FullPath)))
             {
+                GameRemoved?.Invoke(this, new GameFileEventArgs(renameArgs.OldFullPath));
                 return;
             }
 
             Logger.Log("Monitored Directory: file has been renamed " + renameArgs.FullPath, Logger.FILTER.DATA_PROCESS);
             // A rename is reported as an add of the new path followed by a remove of the old path.
-            // Only the new name's extension is checked against the ignore list.
             GameAdded?.Invoke(this, new GameFileEventArgs(renameArgs.FullPath));
             GameRemoved?.Invoke(this, new GameFileEventArgs(renameArgs.OldFullPath));
         }

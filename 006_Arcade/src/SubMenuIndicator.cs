@@ -163,7 +163,7 @@ namespace Arcade
                     new RectangleF(menuAreaWidth + borderWidth + padding, 
                         Location.Y + borderWidth + padding,
                         menutextSize.Width,
-                        menutextSize.Width), 
+                        menutextSize.Height), 
                     true);
             }
         }
