@@ -286,6 +286,8 @@ namespace Arcade
                 catch (Exception e)
                 {
                     Logger.Log("Cannot read xml file (" + fileName + "): " + e.Message, Logger.FILTER.ERROR);
+                    // A file read only in part stays readable but is not written back, which would cut it short.
+                    writeAllowed = false;
                 }
             }
 
@@ -344,13 +346,14 @@ namespace Arcade
                         }
                         try
                         {
-                            // A parse error midway keeps the elements built so far. The tree is
-                            // only logged after a full read.
+                            // A parse error midway keeps the elements built so far, not to be
+                            // written back. The tree is only logged after a full read.
                             reader.Read();
                         }
                         catch (Exception e)
                         {
                             Logger.Log("could not read XML file - " + e.Message, Logger.FILTER.ATTENTION);
+                            writeAllowed = false;
                             return;
                         }
                     }

@@ -76,6 +76,14 @@ namespace Arcade.Tests
 			xml.writeFile(copy);
 			Assert.Single(new XmlFile(copy).getElements("added"));
 			ManagedFiles.dropFile(file);
+
+			// A writable file that breaks off part way is not cut down to the part read.
+			const string broken = "<favorites><game id=\"a\"/><game id=\"b\"></favorites>";
+			File.WriteAllText(copy, broken);
+			ManagedFiles.addFile(copy, true);
+			ManagedFiles.getFile(copy).writeFile();
+			ManagedFiles.dropFile(copy);
+			Assert.Equal(broken, File.ReadAllText(copy));
 		}
 
 		[Fact]
