@@ -705,7 +705,7 @@ namespace Arcade
                 public string getAttributeOfFirstElement(string path, string attribute)
                 {
                     List<Element> elements = getSubElements(path);
-                    if (elements.Count > 0)
+                    if (elements?.Count > 0)
                     {
                         return elements[0].getAttribute(attribute);
                     }
@@ -715,7 +715,7 @@ namespace Arcade
                 public string getTextOfFirstElement(string path)
                 {
                     List<Element> elements = getSubElements(path);
-                    if (elements.Count > 0)
+                    if (elements?.Count > 0)
                     {
                         return elements[0].Text;
                     }
@@ -728,7 +728,7 @@ namespace Arcade
                 public bool setTextOfFirstElement(string path, string text)
                 {
                     List<Element> elements = getSubElements(path);
-                    if (elements.Count > 0)
+                    if (elements?.Count > 0)
                     {
                         elements[0].Text = text;
                         return true;
