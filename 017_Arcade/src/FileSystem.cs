@@ -119,9 +119,9 @@ namespace Arcade
                     status = Path.GetFileName(file);
                     if (includeSourceDirectory)
                     {
-                        // Appends the full source path to destination, e.g. destination "out" and
-                        // file "games\a.rom" give "outgames\a.rom".
-                        FileSystem.copyFile(file, destination + file);
+                        // Puts the full source path, without its root, inside destination, e.g.
+                        // destination "out" and file "games\a.rom" give "out\games\a.rom".
+                        FileSystem.copyFile(file, Path.Combine(destination, file.Substring(Path.GetPathRoot(file).Length)));
                     }
                     else
                     {
@@ -133,7 +133,7 @@ namespace Arcade
                             subDirectory = subDirectory.Remove(0, 1);
                         }
 
-                        FileSystem.copyFile(file, destination + subDirectory);
+                        FileSystem.copyFile(file, Path.Combine(destination, subDirectory));
                     }
 
                     // Counts attempts; copyFile logs failures without throwing, so failed files

@@ -39,6 +39,11 @@ namespace Arcade.Tests
 			Assert.Equal("a", File.ReadAllText(flat + "x/a.rom"));
 			Assert.Equal("b", File.ReadAllText(flat + "b.txt"));
 
+			// A destination given without a closing separator is still the folder copied into.
+			string bare = tempFolder();
+			FileSystem.copyDirectory(source, bare, false);
+			Assert.Equal("a", File.ReadAllText(Path.Combine(bare, "x", "a.rom")));
+
 			FileSystem.copyDirectory(source + "-missing", flat, ref copied, ref total, ref status);
 			Assert.Equal(0, copied);
 			Assert.Equal(2, total);
@@ -57,6 +62,10 @@ namespace Arcade.Tests
 				FileSystem.copyDirectory("roms", flat, false);
 				Assert.Equal("z", File.ReadAllText(flat + "romset.zip"));
 				Assert.Equal("a", File.ReadAllText(flat + "roms/a.rom"));
+
+				string kept = tempFolder();
+				FileSystem.copyDirectory("roms", kept);
+				Assert.Equal("z", File.ReadAllText(Path.Combine(kept, "roms", "romset.zip")));
 			}
 			finally
 			{
