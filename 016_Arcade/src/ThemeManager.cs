@@ -3,6 +3,7 @@ namespace Arcade
     using System;
     using System.Collections.Generic;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
 
@@ -56,7 +57,7 @@ namespace Arcade
             float retv;
             var valueElement = theme?.getElements(element)?.FirstOrDefault();
             if (valueElement == null) return defaultValue;
-            if (float.TryParse(valueElement.getAttribute(attribute), out retv))
+            if (float.TryParse(valueElement.getAttribute(attribute), NumberStyles.Float, CultureInfo.InvariantCulture, out retv))
             {
                 return retv;
             }
@@ -139,9 +140,16 @@ namespace Arcade
                     var t = new BaseTheme();
 
                     var fontString = theme?.getSubElements("fontfamily")?.FirstOrDefault()?.getAttribute("name");
-                    // A family name that is not installed makes the FontFamily constructor throw
-                    // and aborts the whole load.
-                    t.FontFamily = fontString != null ? new FontFamily(fontString) : FontFamily.GenericSansSerif;
+                    // A family name that is not installed makes the FontFamily constructor throw;
+                    // that theme then gets the generic sans-serif family.
+                    try
+                    {
+                        t.FontFamily = fontString != null ? new FontFamily(fontString) : FontFamily.GenericSansSerif;
+                    }
+                    catch (ArgumentException)
+                    {
+                        t.FontFamily = FontFamily.GenericSansSerif;
+                    }
 
                     // The size is read from the "name" attribute, not "value". Missing or
                     // unparsable gives 1, then scaled.

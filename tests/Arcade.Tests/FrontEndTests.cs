@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -227,6 +228,25 @@ namespace Arcade.Tests
 				frontEnd.applyTheme("no such theme");
 			}
 			Assert.Equal(Color.Red, frontEnd.List.GameBorderColor);
+		}
+
+		[Fact]
+		public void ThemeFractionsReadTheSameInEveryCulture()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "themes-" + Guid.NewGuid());
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "narrow.xml"), "<themes><theme><width value=\"0.3\" /></theme></themes>");
+			var culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.Equal(0.3f, new ThemeManager(folder, 1f).getTheme("narrow.xml").GameListWidth);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				Directory.Delete(folder, true);
+			}
 		}
 
 		[Fact]
