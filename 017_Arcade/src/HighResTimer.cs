@@ -61,14 +61,19 @@ namespace Arcade
 
             this.timerEventHandler = this.timerEventHandler ?? new TimerEventHandler(TimerHandler);
             this.timerID = timeSetEvent(interval, 0, this.timerEventHandler, IntPtr.Zero, TIME_PERIODIC);
+            // A timer that could not be set leaves nothing for Stop, so the period ends here.
+            if (timerID == 0) timeEndPeriod(1);
             }
         }
 
         void TimerHandler(int id, int msg, IntPtr user, int dw1, int dw2)
         {
-            if (this.Elapsed != null)
+            // One read of the event, so a handler removed meanwhile on another thread cannot
+            // leave it null between the check and the call.
+            EventHandler elapsed = this.Elapsed;
+            if (elapsed != null)
             {
-                Elapsed(this, new EventArgs());
+                elapsed(this, new EventArgs());
             }
         }
 
