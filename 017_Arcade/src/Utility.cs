@@ -424,9 +424,8 @@ namespace Arcade
 
             // CDS_UPDATEREGISTRY makes the change persist; CDS_GLOBAL applies it for all users.
             ChangeDisplaySettingsFlags flags = ChangeDisplaySettingsFlags.CDS_UPDATEREGISTRY | Utility.ChangeDisplaySettingsFlags.CDS_GLOBAL;
-            // Only width and height are flagged, so the bit depth, frequency and DPI set above are
-            // not applied.
-            devMode.dmFields = DM.PelsWidth | DM.PelsHeight;
+            // Every field set above is flagged, so the bit depth, frequency and DPI apply too.
+            devMode.dmFields = DM.PelsWidth | DM.PelsHeight | DM.BitsPerPixel | DM.DisplayFrequency | DM.LogPixels;
 
             DISP_CHANGE result = ChangeDisplaySettings(ref devMode, flags);
             Logger.Log("Resolution Change Requested: result=" + result.ToString(), Logger.FILTER.DEBUG);
@@ -474,10 +473,10 @@ namespace Arcade
 
         public static void volumeUp()
         {
-            // With no window handle set, the process handle is used as a fallback target.
+            // With no window handle set, the process's main window is used as a fallback target.
             if (Utility.MainHandle == IntPtr.Zero)
             {
-                volumeUp(Process.GetCurrentProcess().Handle);
+                volumeUp(Process.GetCurrentProcess().MainWindowHandle);
             }
             else
             {
@@ -496,7 +495,7 @@ namespace Arcade
         {
             if (Utility.MainHandle == IntPtr.Zero)
             {
-                volumeDown(Process.GetCurrentProcess().Handle);
+                volumeDown(Process.GetCurrentProcess().MainWindowHandle);
             }
             else
             {
@@ -513,7 +512,7 @@ namespace Arcade
         {
             if (Utility.MainHandle == IntPtr.Zero)
             {
-                volumeMute(Process.GetCurrentProcess().Handle);
+                volumeMute(Process.GetCurrentProcess().MainWindowHandle);
             }
             else
             {
