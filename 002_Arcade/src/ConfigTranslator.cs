@@ -212,10 +212,9 @@ namespace Arcade
                 // Math
                 if (result.Contains("compute("))
                 {
-                    // Only the first "(" and first ")" in the whole result are used, so a template
-                    // with any bracket before "compute(" picks up the wrong span.
-                    int fStart = result.IndexOf("(") + 1;
-                    int fEnd = result.IndexOf(")");
+                    // The expression runs from "compute(" to the first ")" after it.
+                    int fStart = result.IndexOf("compute(") + "compute(".Length;
+                    int fEnd = result.IndexOf(")", fStart);
                     string math = "";
                     if (fEnd > 0)
                     {
@@ -233,14 +232,12 @@ namespace Arcade
                     if (output != null) {
                         if (fEnd > 0)
                         {
-                            // Every ")" in the result is removed, not just the one closing
-                            // "compute(", and Replace(math, "") removes every copy of the
-                            // expression text.
-                            return result.Replace("compute(", output.ToString()).Replace(math, "").Replace(")", "");
+                            // Only "compute(", the expression and its ")" give way to the value.
+                            return result.Replace("compute(" + math + ")", output.ToString());
                         }
                         else
                         {
-                            return result.Replace("compute(", output.ToString()).Replace(math, "");
+                            return result.Replace("compute(" + math, output.ToString());
                         }
                     }
                 }
