@@ -286,6 +286,8 @@ namespace Arcade
                 catch (Exception e)
                 {
                     Logger.Log("Cannot read xml file (" + fileName + "): " + e.Message, Logger.FILTER.ERROR);
+                    // A file read only in part stays readable but is not written back, which would cut it short.
+                    writeAllowed = false;
                 }
             }
 
@@ -344,13 +346,14 @@ namespace Arcade
                         }
                         try
                         {
-                            // A parse error midway keeps the elements built so far. The tree is
-                            // only logged after a full read.
+                            // A parse error midway keeps the elements built so far, not to be
+                            // written back. The tree is only logged after a full read.
                             reader.Read();
                         }
                         catch (Exception e)
                         {
                             Logger.Log("could not read XML file - " + e.Message, Logger.FILTER.ATTENTION);
+                            writeAllowed = false;
                             return;
                         }
                     }
@@ -702,7 +705,7 @@ namespace Arcade
                 public string getAttributeOfFirstElement(string path, string attribute)
                 {
                     List<Element> elements = getSubElements(path);
-                    if (elements.Count > 0)
+                    if (elements?.Count > 0)
                     {
                         return elements[0].getAttribute(attribute);
                     }
@@ -712,7 +715,7 @@ namespace Arcade
                 public string getTextOfFirstElement(string path)
                 {
                     List<Element> elements = getSubElements(path);
-                    if (elements.Count > 0)
+                    if (elements?.Count > 0)
                     {
                         return elements[0].Text;
                     }
@@ -725,7 +728,7 @@ namespace Arcade
                 public bool setTextOfFirstElement(string path, string text)
                 {
                     List<Element> elements = getSubElements(path);
-                    if (elements.Count > 0)
+                    if (elements?.Count > 0)
                     {
                         elements[0].Text = text;
                         return true;
