@@ -409,12 +409,14 @@ namespace Arcade
         private void pollInputs(Object sender, ElapsedEventArgs eventArgs)
         {
             List<ControllerInputEventArgs> events = new List<ControllerInputEventArgs>();
+            bool locked = false;
             pollTimer.Enabled = false;
             try
             {
-                // If the lock is not obtained within 100 ms this pass is skipped, but the finally
-                // block still releases the semaphore; a failed release is caught and logged.
-                if(joystickLock.WaitOne(100))
+                // If the lock is not obtained within 100 ms this pass is skipped, and the finally
+                // block releases the semaphore only when this pass took it.
+                locked = joystickLock.WaitOne(100);
+                if(locked)
                 {
                     foreach (KeyValuePair<Guid, JoystickEx> entry in gameControls)
                     {
@@ -456,7 +458,8 @@ namespace Arcade
             {
                 try
                 {
-                    joystickLock.Release();
+                    if (locked)
+                        joystickLock.Release();
                 }
                 catch (Exception ex2)
                 {

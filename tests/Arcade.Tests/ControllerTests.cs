@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
 using SlimDX.DirectInput;
 using Xunit;
 using static Arcade.Tests.TestFrontEnd;
@@ -51,6 +53,24 @@ namespace Arcade.Tests
 				DirectInput.DetachVirtualDevice(instance);
 			}
 			Assert.True(waitFor(() => !ControllerManager.ControllerExists(instance)));
+		}
+
+		[Fact]
+		public void APollThatGivesUpWaitingLeavesTheLockWithItsHolder()
+		{
+			object manager = typeof(ControllerManager).GetField("controllerManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Semaphore joystickLock = field<Semaphore>(manager, "joystickLock");
+			joystickLock.WaitOne();
+			try
+			{
+				// Held past the poll's 100 ms wait, as a long refresh holds it.
+				Thread.Sleep(400);
+				Assert.False(joystickLock.WaitOne(0), "a poll released the lock it did not take");
+			}
+			finally
+			{
+				joystickLock.Release();
+			}
 		}
 	}
 }
