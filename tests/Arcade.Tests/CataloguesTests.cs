@@ -21,6 +21,8 @@ namespace Arcade.Tests
 			ImageFileComparer comparer = new ImageFileComparer();
 			Assert.True(comparer.Equals("a-b-xbox.png", "c-xbox.png"));
 			Assert.False(comparer.Equals("a-xbox.png", "a-ps.png"));
+			Assert.False(comparer.Equals("xbox.png", "a-xbox.png"));
+			Assert.Equal(new[] { "xbox.png", "ps.png" }, new[] { "xbox.png", "xbox.png", "ps.png" }.Distinct(comparer));
 			Assert.Equal(new[] { "one-xbox.png", "one-ps.png" },
 				new[] { "one-xbox.png", "two-xbox.png", "one-ps.png" }.Distinct(comparer));
 		}

@@ -11,9 +11,9 @@ namespace Arcade.ControlsDisplay
     {
         public bool Equals(string a, string b)
         {
-            // Throws when there is no dash, since LastIndexOf gives -1; null input also throws.
-            string bComp = a.Substring(a.LastIndexOf("-"));
-            string fileOnly = b.Substring(b.LastIndexOf("-"));
+            // A name with no dash is compared whole; null input throws.
+            string bComp = a.Substring(Math.Max(0, a.LastIndexOf("-")));
+            string fileOnly = b.Substring(Math.Max(0, b.LastIndexOf("-")));
 
             return bComp == fileOnly;
         }
@@ -21,7 +21,7 @@ namespace Arcade.ControlsDisplay
         public int GetHashCode(string display)
         {
             // Hashes the same suffix Equals compares, so equal names hash alike.
-            return display.Substring(display.LastIndexOf("-")).GetHashCode();
+            return display.Substring(Math.Max(0, display.LastIndexOf("-"))).GetHashCode();
         }
 
     }
