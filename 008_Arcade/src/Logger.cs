@@ -34,13 +34,18 @@ namespace Arcade
         static Action<string> loggingMethod;
 
         static bool busy = false;
+        static bool fastRefresh = false;
+        static bool stopped = false;
         public static bool Busy {
-            // Polling Busy keeps the fast 10 ms pace going even if a tick has just slowed the
-            // timer.
+            // Polling Busy brings the timer to the fast 10 ms pace once, after a tick has slowed
+            // it; setting it on every read would keep pushing the next tick back.
             get {
                 //This is here so that while Busy is polled, the messages are continually being processed.
-                if(busy)
+                if(busy && !fastRefresh && !stopped)
+                {
+                    fastRefresh = true;
                     logRefreshTimer.Change(10, 10);
+                }
 
                 return busy;
             }
@@ -110,6 +115,9 @@ namespace Arcade
             try
             {
                 messagesLock.WaitOne();
+                // A tick that waited on the lock while stop ran leaves the timer off.
+                if(stopped)
+                    return;
 
                 if(messages.Count > 0)
                 {
@@ -124,14 +132,21 @@ namespace Arcade
                 {
                     if (newMessages)
                     {
-                        loggingMethod("-------------------");
+                        // Cleared first, so a logging method that throws is not retried every tick.
                         newMessages = false;
+                        loggingMethod("-------------------");
                     }
                     Busy = false;
                     // Once the queue is empty, ticks slow to once a second; a separator is written
                     // only after a batch, not on every idle tick.
+                    fastRefresh = false;
                     logRefreshTimer.Change(1200, 1000);
                 }
+            }
+            catch(Exception e)
+            {
+                // Runs on a timer thread, where an exception left uncaught would end the process.
+                Console.WriteLine("Exception when trying to send the message to the target logging method: " + e.Message);
             }
             finally { messagesLock.Release(); }
         }
@@ -143,7 +158,8 @@ namespace Arcade
                 messagesLock.WaitOne();
 
                 // Disables the timer; taking the lock first waits for any delivery already under
-                // way.
+                // way, and a tick already waiting for the lock finds stopped set.
+                stopped = true;
                 logRefreshTimer.Change(-1, -1);
             }
             finally { messagesLock.Release(); }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SlimDX.DirectInput;
 using Xunit;
@@ -255,6 +256,30 @@ namespace Arcade.Tests
 			Assert.Contains(frontEnd.DebugViewer, field<SortedList<float, iDXRenderable>>(frontEnd.Window, "orderedRenderables").Values);
 			Logger.Log("overlay check", Logger.FILTER.ERROR);
 			Assert.True(waitFor(() => field<Queue<string>>(frontEnd.DebugViewer, "messages").Any(m => m.Contains("overlay check"))));
+
+			// A caller that waits on Busy sees the queue drain.
+			Logger.Log("busy check", Logger.FILTER.ERROR);
+			var waiting = System.Diagnostics.Stopwatch.StartNew();
+			while (Logger.Busy && waiting.ElapsedMilliseconds < 5000) { }
+			Assert.False(Logger.Busy, "the queue did not drain while Busy was polled");
+
+			// A logging method that throws ends neither the program nor the logging.
+			FieldInfo loggingMethod = typeof(Logger).GetField("loggingMethod", BindingFlags.NonPublic | BindingFlags.Static);
+			object method = loggingMethod.GetValue(null);
+			int thrown = 0;
+			Logger.LoggingMethod = m => { thrown++; throw new ObjectDisposedException("log window"); };
+			try
+			{
+				Logger.Log("throw check", Logger.FILTER.ERROR);
+				Assert.True(waitFor(() => thrown > 0));
+				System.Threading.Thread.Sleep(200);
+			}
+			finally
+			{
+				loggingMethod.SetValue(null, method);
+			}
+			Logger.Log("after throw", Logger.FILTER.ERROR);
+			Assert.True(waitFor(() => field<Queue<string>>(frontEnd.DebugViewer, "messages").Any(m => m.Contains("after throw"))));
 		}
 
 		[Fact]
