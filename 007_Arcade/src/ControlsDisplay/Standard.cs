@@ -516,10 +516,8 @@ namespace Arcade.ControlsDisplay
 			}
 			float displayedPlayerFontSize = FontSize;
 			string playerStr = "Player ";
-			// The size is measured with PlayerIndex, but the drawn text uses
-			// DisplayedPlayerNumber, so the box can differ from the text when the two numbers have
-			// a different number of digits.
-			var playerSize = D2DDraw.measureString(playerStr + PlayerIndex, FontFamily, displayedPlayerFontSize, float.MaxValue, float.MaxValue, false);
+			// The size is measured for the text that is drawn, with DisplayedPlayerNumber.
+			var playerSize = D2DDraw.measureString(playerStr + DisplayedPlayerNumber, FontFamily, displayedPlayerFontSize, float.MaxValue, float.MaxValue, false);
 			RectangleF displayedPlayerDrawRect = new RectangleF();
 			displayedPlayerDrawRect.Height = playerSize.Height;
 			displayedPlayerDrawRect.Width = playerSize.Width;
