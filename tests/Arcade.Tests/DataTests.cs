@@ -39,6 +39,10 @@ namespace Arcade.Tests
 					.Count(c => c.R == 0x80 && c.G == 0x80 && c.B == 0x80);
 				Assert.True(lit > 30 * 30, "button images drawn: " + lit);
 			}
+			// A button value with no image draws nothing.
+			using (var bitmap = new System.Drawing.Bitmap(40, 40))
+			using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+				PlayerControlImages.drawButtonImage(PlayerControlImages.ButtonImages.NONE, graphics, 20, 20, 1);
 		}
 
 		[Fact]

@@ -141,6 +141,9 @@ namespace Arcade.ControlsDisplay
 				// WaitOne sits inside the try, so if it throws, the finally still calls Release
 				// without the slot having been taken.
 				drawLock.WaitOne();
+				// Values with no image, such as NONE and JOYSTICK, draw nothing.
+				if( getImage(buttonImage) == null )
+					return;
 				float[][] colorMatrixElements;
 				if( playerControlImages.buttonColorValues.ContainsKey(buttonImage) )
 				{
