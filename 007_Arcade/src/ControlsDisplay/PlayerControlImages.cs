@@ -170,12 +170,14 @@ namespace Arcade.ControlsDisplay
                             new float[] {0,  0,  0,  0, 1}  
                         };
 				}
-				ImageAttributes imageAttributes = new ImageAttributes();
-				ColorMatrix colorMatrix = new ColorMatrix(colorMatrixElements);
-				imageAttributes.SetColorMatrix(colorMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
-                // The image is centered on (x, y): for a 30x30 image drawn at (100, 50), the
-                // top-left corner lands at (85, 35).
-                graphics.DrawImage(PlayerControlImages.getImage(buttonImage), new Rectangle((int)x - PlayerControlImages.getImage(buttonImage).Width / 2, (int)y - PlayerControlImages.getImage(buttonImage).Height / 2, PlayerControlImages.getImage(buttonImage).Width, PlayerControlImages.getImage(buttonImage).Height), 0, 0, PlayerControlImages.getImage(buttonImage).Width, PlayerControlImages.getImage(buttonImage).Height, GraphicsUnit.Pixel, imageAttributes);
+				using( ImageAttributes imageAttributes = new ImageAttributes() )
+				{
+					ColorMatrix colorMatrix = new ColorMatrix(colorMatrixElements);
+					imageAttributes.SetColorMatrix(colorMatrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
+					// The image is centered on (x, y): for a 30x30 image drawn at (100, 50), the
+					// top-left corner lands at (85, 35).
+					graphics.DrawImage(PlayerControlImages.getImage(buttonImage), new Rectangle((int)x - PlayerControlImages.getImage(buttonImage).Width / 2, (int)y - PlayerControlImages.getImage(buttonImage).Height / 2, PlayerControlImages.getImage(buttonImage).Width, PlayerControlImages.getImage(buttonImage).Height), 0, 0, PlayerControlImages.getImage(buttonImage).Width, PlayerControlImages.getImage(buttonImage).Height, GraphicsUnit.Pixel, imageAttributes);
+				}
 			}
 			finally
 			{
