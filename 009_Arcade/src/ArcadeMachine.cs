@@ -82,10 +82,12 @@ namespace Arcade
 			{
 				Machine.LaunchValues launchValue;
 				// With a gameKey the first entry using {gameKey} is chosen, otherwise just the
-				// first entry; if none match, the default struct has null fields.
+				// first entry; if none uses {gameKey}, the first entry is used too.
 				if (!String.IsNullOrWhiteSpace(gameInfo["gameKey"]))
-					launchValue = launchValues.FirstOrDefault(l => l.Arguments.Contains("{gameKey}"));
+					launchValue = launchValues.FirstOrDefault(l => l.Arguments != null && l.Arguments.Contains("{gameKey}"));
 				else
+					launchValue = launchValues.FirstOrDefault();
+				if (String.IsNullOrWhiteSpace(launchValue.Executable))
 					launchValue = launchValues.FirstOrDefault();
 				gameInfo["launchCommand"] = launchValue.Executable;
 				gameInfo["launchCommandArgs"] = replaceArgumentKeys(launchValue.Arguments, gameInfo);

@@ -217,9 +217,9 @@ namespace Arcade
 			{
 				LaunchValues launchValue;
 				if (!String.IsNullOrWhiteSpace(newGame["gameKey"]))
-					launchValue = launchValues.FirstOrDefault(l => l.Arguments.Contains("{gameKey}"));
+					launchValue = launchValues.FirstOrDefault(l => l.Arguments != null && l.Arguments.Contains("{gameKey}"));
 				else
-					launchValue = launchValues.FirstOrDefault(l => l.Arguments.Contains("{gameFile}"));
+					launchValue = launchValues.FirstOrDefault(l => l.Arguments != null && l.Arguments.Contains("{gameFile}"));
 				// If no entry uses the wanted placeholder, FirstOrDefault yields a default struct
 				// with a null Executable, so the first entry is used instead.
 				if (String.IsNullOrWhiteSpace(launchValue.Executable))

@@ -29,6 +29,32 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void RomsGetALaunchEntryWhateverItsArguments()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid());
+			string roms = Path.Combine(folder, "roms");
+			Directory.CreateDirectory(roms);
+			File.WriteAllText(Path.Combine(roms, "pacrat.zip"), "");
+			File.WriteAllText(Path.Combine(folder, "pacrat.xml"), "<mame><machine name=\"pacrat\"><description>Pac Rat</description></machine></mame>");
+
+			// An entry with no arguments at all.
+			Machine machine = new Machine("arcade");
+			machine.launchValues.Add(new Machine.LaunchValues() { Executable = "/bin/true" });
+			machine.addRomDirectory(roms);
+			machine.loadGames(Path.Combine(folder, "known"));
+			Assert.Equal("/bin/true", Assert.Single(machine.Games)["launchCommand"]);
+
+			// A listed game while no entry uses {gameKey}.
+			var launch = new System.Collections.Generic.List<Machine.LaunchValues> { new Machine.LaunchValues() { Executable = "/bin/true", Arguments = "{gameFile}" } };
+			ArcadeMachine arcade = new ArcadeMachine("Arcade", null, launch, System.Drawing.Point.Empty, System.Drawing.Point.Empty, System.Drawing.Size.Empty,
+				System.Drawing.Size.Empty, "arcade", folder + "/", true, "", 0, true, 1, null);
+			var game = arcade.addNewGame(Path.Combine(roms, "pacrat.zip"));
+			Assert.Equal("Pac Rat", game["title"]);
+			Assert.Equal("/bin/true", game["launchCommand"]);
+			Assert.EndsWith("pacrat.zip\"", game["launchCommandArgs"]);
+		}
+
+		[Fact]
 		public void ControlsLegendDrawsTheShippedImages()
 		{
 			Standard legend = new Standard();
