@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Drawing;
 
 namespace Arcade
@@ -35,8 +36,18 @@ namespace Arcade
 
 			public string GetArgs()
 			{
-				// Values are not quoted, so paths containing spaces split into separate arguments.
-				return "-config=" + configFilePath + " -translate=" + translateFilePath + " -template=" + templateFilePath + " -export=" + exportPluginId + " -import=" + importPluginId + " -outfile=" + outfilePath;
+				// Each value is quoted, so paths containing spaces stay single arguments.
+				return "-config=" + quoted(configFilePath) + " -translate=" + quoted(translateFilePath) + " -template=" + quoted(templateFilePath) + " -export=" + quoted(exportPluginId) + " -import=" + quoted(importPluginId) + " -outfile=" + quoted(outfilePath);
+			}
+
+			/// <summary>
+			/// Quotes a value for the command line: a quote inside is escaped and the backslashes
+			/// before it or at the end are doubled, so the tool reads the value back unchanged.
+			/// </summary>
+			static string quoted(string value)
+			{
+				string escaped = Regex.Replace(value ?? "", @"(\\*)""", @"$1$1\""");
+				return "\"" + Regex.Replace(escaped, @"(\\+)$", "$1$1") + "\"";
 			}
 		}
 

@@ -55,6 +55,13 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void ConfigToolPathsWithSpacesStayOneArgumentEach()
+		{
+			var settings = new Machine.ConfigSettings() { configFilePath = "my pads/pad.cfg", outfilePath = "my pads/out.cfg" };
+			Assert.Equal("-config=\"my pads/pad.cfg\" -translate=\"\" -template=\"\" -export=\"\" -import=\"\" -outfile=\"my pads/out.cfg\"", settings.GetArgs());
+		}
+
+		[Fact]
 		public void ControlsLegendDrawsTheShippedImages()
 		{
 			Standard legend = new Standard();
