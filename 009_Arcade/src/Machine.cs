@@ -178,9 +178,9 @@ namespace Arcade
 			{
 				if (String.IsNullOrWhiteSpace(romDirectory) || !Directory.Exists(romDirectory))
 					continue;
-				// Backslashes are stripped before comparing, so "C:\roms\" and "C:\roms" match;
-				// the comparison is case-sensitive.
-				if (Path.GetFullPath(romDirectory).Replace("\\", "") == Path.GetFullPath(directory).Replace("\\", ""))
+				// Trailing separators are stripped before comparing, so "C:\roms\" and "C:\roms"
+				// match; the comparison is case-sensitive.
+				if (Path.GetFullPath(romDirectory).TrimEnd('\\', '/') == Path.GetFullPath(directory).TrimEnd('\\', '/'))
 					return true;
 			}
 			return false;
