@@ -257,11 +257,12 @@ namespace Arcade.Tests
 			Logger.Log("overlay check", Logger.FILTER.ERROR);
 			Assert.True(waitFor(() => field<Queue<string>>(frontEnd.DebugViewer, "messages").Any(m => m.Contains("overlay check"))));
 
-			// A caller that waits on Busy sees the queue drain.
-			Logger.Log("busy check", Logger.FILTER.ERROR);
+			// A caller that waits on Busy sees the queue drain at the fast pace.
+			for (int i = 0; i < 5; i++)
+				Logger.Log("busy check " + i, Logger.FILTER.ERROR);
 			var waiting = System.Diagnostics.Stopwatch.StartNew();
 			while (Logger.Busy && waiting.ElapsedMilliseconds < 5000) { }
-			Assert.False(Logger.Busy, "the queue did not drain while Busy was polled");
+			Assert.True(waiting.ElapsedMilliseconds < 2000, "the queue took " + waiting.ElapsedMilliseconds + " ms to drain while Busy was polled");
 
 			// A logging method that throws ends neither the program nor the logging.
 			FieldInfo loggingMethod = typeof(Logger).GetField("loggingMethod", BindingFlags.NonPublic | BindingFlags.Static);
