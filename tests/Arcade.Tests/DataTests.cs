@@ -29,6 +29,39 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void RomsGetALaunchEntryWhateverItsArguments()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid());
+			string roms = Path.Combine(folder, "roms");
+			Directory.CreateDirectory(roms);
+			File.WriteAllText(Path.Combine(roms, "pacrat.zip"), "");
+			File.WriteAllText(Path.Combine(folder, "pacrat.xml"), "<mame><machine name=\"pacrat\"><description>Pac Rat</description></machine></mame>");
+
+			// An entry with no arguments at all.
+			Machine machine = new Machine("arcade");
+			machine.launchValues.Add(new Machine.LaunchValues() { Executable = "/bin/true" });
+			machine.addRomDirectory(roms);
+			machine.loadGames(Path.Combine(folder, "known"));
+			Assert.Equal("/bin/true", Assert.Single(machine.Games)["launchCommand"]);
+
+			// A listed game while no entry uses {gameKey}.
+			var launch = new System.Collections.Generic.List<Machine.LaunchValues> { new Machine.LaunchValues() { Executable = "/bin/true", Arguments = "{gameFile}" } };
+			ArcadeMachine arcade = new ArcadeMachine("Arcade", null, launch, System.Drawing.Point.Empty, System.Drawing.Point.Empty, System.Drawing.Size.Empty,
+				System.Drawing.Size.Empty, "arcade", folder + "/", true, "", 0, true, 1, null);
+			var game = arcade.addNewGame(Path.Combine(roms, "pacrat.zip"));
+			Assert.Equal("Pac Rat", game["title"]);
+			Assert.Equal("/bin/true", game["launchCommand"]);
+			Assert.EndsWith("pacrat.zip\"", game["launchCommandArgs"]);
+		}
+
+		[Fact]
+		public void ConfigToolPathsWithSpacesStayOneArgumentEach()
+		{
+			var settings = new Machine.ConfigSettings() { configFilePath = "my pads/pad.cfg", outfilePath = "my pads/out.cfg" };
+			Assert.Equal("-config=\"my pads/pad.cfg\" -translate=\"\" -template=\"\" -export=\"\" -import=\"\" -outfile=\"my pads/out.cfg\"", settings.GetArgs());
+		}
+
+		[Fact]
 		public void ControlsLegendDrawsTheShippedImages()
 		{
 			Standard legend = new Standard();
@@ -39,6 +72,10 @@ namespace Arcade.Tests
 					.Count(c => c.R == 0x80 && c.G == 0x80 && c.B == 0x80);
 				Assert.True(lit > 30 * 30, "button images drawn: " + lit);
 			}
+			// A button value with no image draws nothing.
+			using (var bitmap = new System.Drawing.Bitmap(40, 40))
+			using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+				PlayerControlImages.drawButtonImage(PlayerControlImages.ButtonImages.NONE, graphics, 20, 20, 1);
 		}
 
 		[Fact]

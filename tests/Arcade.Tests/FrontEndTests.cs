@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SlimDX.DirectInput;
 using Xunit;
@@ -386,6 +387,31 @@ namespace Arcade.Tests
 			Assert.Contains(frontEnd.DebugViewer, field<SortedList<float, iDXRenderable>>(frontEnd.Window, "orderedRenderables").Values);
 			Logger.Log("overlay check", Logger.FILTER.ERROR);
 			Assert.True(waitFor(() => field<Queue<string>>(frontEnd.DebugViewer, "messages").Any(m => m.Contains("overlay check"))));
+
+			// A caller that waits on Busy sees the queue drain at the fast pace.
+			for (int i = 0; i < 5; i++)
+				Logger.Log("busy check " + i, Logger.FILTER.ERROR);
+			var waiting = System.Diagnostics.Stopwatch.StartNew();
+			while (Logger.Busy && waiting.ElapsedMilliseconds < 5000) { }
+			Assert.True(waiting.ElapsedMilliseconds < 2000, "the queue took " + waiting.ElapsedMilliseconds + " ms to drain while Busy was polled");
+
+			// A logging method that throws ends neither the program nor the logging.
+			FieldInfo loggingMethod = typeof(Logger).GetField("loggingMethod", BindingFlags.NonPublic | BindingFlags.Static);
+			object method = loggingMethod.GetValue(null);
+			int thrown = 0;
+			Logger.LoggingMethod = m => { thrown++; throw new ObjectDisposedException("log window"); };
+			try
+			{
+				Logger.Log("throw check", Logger.FILTER.ERROR);
+				Assert.True(waitFor(() => thrown > 0));
+				System.Threading.Thread.Sleep(200);
+			}
+			finally
+			{
+				loggingMethod.SetValue(null, method);
+			}
+			Logger.Log("after throw", Logger.FILTER.ERROR);
+			Assert.True(waitFor(() => field<Queue<string>>(frontEnd.DebugViewer, "messages").Any(m => m.Contains("after throw"))));
 		}
 
 		[Fact]
