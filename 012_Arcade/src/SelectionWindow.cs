@@ -21,21 +21,30 @@ namespace Arcade
             if (selections != null)
                 this.selections.AddRange(selections);
 
-            // Index 0 is the default, so only a positive in-range value needs checking.
-            if (currentSelection > 0 && currentSelection < this.selections.Count)
-                selectionIndex = currentSelection;
-
             mainElement = DxVisualElement.fromFile("themes/window.xml");
-            // The title is wrapped in quotes so the expression evaluator reads it as a string
-            // literal.
-            mainElement?.setFormula("text", "'" + this.title + "'");
+            // The title is wrapped in quotes, its backslashes and quotes escaped, so the expression
+            // evaluator reads it as a string literal.
+            mainElement?.setFormula("text", "'" + this.title?.Replace("\\", "\\\\").Replace("'", "\\'") + "'");
             parentElement = DxVisualElement.rootElement;
+
+            // Each selection given here gets its visual, labelled as addSelctionWindow labels one;
+            // the first visual takes the highlight.
+            for (int i = 0; i < this.selections.Count; i++)
+                addSelectionVisual(this.selections[i]?.MainElement?.tryGetValue("text", "Option " + (i + 1))?.ToString(), i);
+
+            // Index 0 is the default, so only a positive in-range value moves the highlight.
+            if (currentSelection > 0 && currentSelection < this.selections.Count)
+            {
+                selectionVisuals[selectionIndex].removeClass("highlight");
+                selectionIndex = currentSelection;
+                selectionVisuals[selectionIndex].applyClass("highlight");
+            }
         }
 
         public void addSelectionVisual(string text, int index)
         {
             DxVisualElement selection = DxVisualElement.fromFile("themes/selection.xml", parent: mainElement);
-            selection.setFormula("text", "'" + text + "'");
+            selection.setFormula("text", "'" + text?.Replace("\\", "\\\\").Replace("'", "\\'") + "'");
             selection.setFormula("index", index.ToString());
 
             selectionVisuals.Add(selection);
