@@ -23,8 +23,8 @@ namespace Arcade
     /// </summary>
     public void changeImage(string fileName)
     {
-      // Same image?
-      if(fileName == this.fileName)
+      // Same image as the one waiting to be swapped in, or with none waiting, the one shown?
+      if(fileName == (NewImage ? newFileName : this.fileName))
         return;
 
       try
@@ -97,6 +97,9 @@ namespace Arcade
         }
         finally
         {
+          // Cleared under newImageLock even when the swap throws, so a bad image is not retried
+          // every frame, and an image that changeImage loads after the swap stays pending.
+          NewImage = false;
           newImageLock.Release();
         }
       }
@@ -106,8 +109,6 @@ namespace Arcade
       }
       finally
       {
-        // Cleared even when the swap throws, so a bad image is not retried every frame.
-        NewImage = false;
         imageLock.Release();
         // Runs after imageLock is released because Animate takes the same semaphore, which allows
         // only one holder.
@@ -264,7 +265,9 @@ namespace Arcade
     //! IDisposable method
     public void Dispose()
     {
-      // Semaphores are disposed before the bitmaps; no other member is used after Dispose.
+      // The frame timer stops first, so no tick waits on a disposed semaphore. Semaphores are
+      // disposed before the bitmaps; no other member is used after Dispose.
+      frameChange.Stop();
       imageLock?.Dispose();
       newImageLock?.Dispose();
 
