@@ -37,30 +37,32 @@ namespace Arcade
         public void updateLocation(PointF location)
         {
             PointF nextLocation = location;
+            // Reading Width refreshes padding_value, which every anchor uses below.
+            float width = Width;
             switch (Anchor)
             {
                 case AnchorType.CENTER:
-                    nextLocation.X -= Width / 2;
+                    nextLocation.X -= width / 2;
                     nextLocation.Y -= Height / 2;
                     break;
                 case AnchorType.BOTTOM_MIDDLE:
-                    nextLocation.X -= Width / 2;
+                    nextLocation.X -= width / 2;
                     // The extra 50 keeps the strip 50 units above the anchor point rather than
                     // resting on it.
                     nextLocation.Y -= (Height + 50);
                     break;
             }
-            // Leading gap before the first display. padding_value is refreshed as a side effect of
-            // reading Width above, so it must be read after Width.
-            nextLocation.X += padding_value * scale;
+            // Leading gap before the first display. padding_value comes from the scaled widths, so it
+            // is already to scale.
+            nextLocation.X += padding_value;
             // Displays are placed left to right in list order. Each one advances X by its own
-            // width plus one scaled gap.
+            // width plus one gap.
             lockVisibleControls(() =>
             {
                 foreach (ControlsDisplay.Standard standard in visibleControls)
                 {
                     standard.Location = nextLocation;
-                    nextLocation.X += standard.Width + padding_value * scale;
+                    nextLocation.X += standard.Width + padding_value;
                 }
             });
         }
@@ -92,13 +94,11 @@ namespace Arcade
                     {
                         totalWidth += standard.Width;
                     }
-                    // Adds padding as a fraction of the content width. Example: widths 200 and 100
-                    // with padding 0.3 give 300 + 90 = 390.
-                    totalWidth += padding * totalWidth;
-                    // Splits the same padding across Count+1 gaps, one on each side and one
-                    // between displays. With 2 displays and width 390 this gives 0.3*390/3 = 39.
-                    // Note it uses the already padded total.
+                    // Splits the padding across Count+1 gaps, one on each side and one between
+                    // displays. With widths 200 and 100 and padding 0.3 this gives 0.3*300/3 = 30.
                     padding_value = padding * totalWidth / (visibleControls.Count + 1);
+                    // Adds the same padding as a fraction of the content width: 300 + 90 = 390.
+                    totalWidth += padding * totalWidth;
                 });
                 return totalWidth; 
             }
@@ -195,8 +195,9 @@ namespace Arcade
                 sizeScale = MaxHeight / Height;
             }
             this.Scale = sizeScale;
-            // When TargetHeight is 0 this divides by zero and GlobalScale becomes infinity or NaN.
-            ControlsDisplay.Standard.GlobalScale = this.Height / TargetHeight;
+            // Only a target height gives the global scale; without one it keeps its last value.
+            if (TargetHeight > 0)
+                ControlsDisplay.Standard.GlobalScale = this.Height / TargetHeight;
         }
 
         private void resetScales()
