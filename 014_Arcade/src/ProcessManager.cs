@@ -23,6 +23,7 @@ namespace Arcade
 		WS_POPUP = unchecked((int)0x80000000), // A pop-up window
 		NO_FRAME = WS_CAPTION | WS_THICKFRAME | WS_MINIMIZEBOX | WS_MAXIMIZEBOX | WS_SYSMENU;
 
+		// Exited handlers change it on thread-pool threads, so every use takes its lock.
 		static List<Process> processesStarted = new List<Process>();
 		static List<Process> snapshot = new List<Process>();
 
@@ -91,11 +92,12 @@ namespace Arcade
 
 			if (success)
 			{
-				processesStarted.Add(newProcess);
+				lock (processesStarted)
+					processesStarted.Add(newProcess);
 				// Runs after the exit, so a started process leaves the list on its own and the
 				// list holds only live processes; the handler supplied by the caller was attached
 				// first and runs first.
-				newProcess.Exited += (s, e) => { processesStarted.Remove(newProcess); };
+				newProcess.Exited += (s, e) => { lock (processesStarted) processesStarted.Remove(newProcess); };
 				id = newProcess.Id;
 			}
 			else
@@ -145,11 +147,15 @@ namespace Arcade
 		{
 			// Iterates a copy because an Exited handler can remove entries from the list while the
 			// loop is running.
-			foreach (Process process in processesStarted.ToArray())
+			Process[] started;
+			lock (processesStarted)
+				started = processesStarted.ToArray();
+			foreach (Process process in started)
 			{
 				stopProcess(process);
 			}
-			processesStarted.Clear();
+			lock (processesStarted)
+				processesStarted.Clear();
 		}
 
         /// <summary>
@@ -186,8 +192,14 @@ namespace Arcade
 		{
 			string result = "";
 
-			result += "Processes Running: " + processesStarted.Count + "\n";
-			foreach (Process p in processesStarted)
+			Process[] started;
+			lock (processesStarted)
+				started = processesStarted.ToArray();
+			// A process that has exited before its Exited handler took it out is not running, and
+			// its name can no longer be read.
+			Process[] running = Array.FindAll(started, p => !p.HasExited);
+			result += "Processes Running: " + running.Length + "\n";
+			foreach (Process p in running)
 			{
 				result += "Process: " + p.ProcessName + " " + p.StartInfo.FileName + " " + p.StartInfo.Arguments + "\n";
 			}
