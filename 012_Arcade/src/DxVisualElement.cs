@@ -150,11 +150,11 @@ namespace Arcade
 
         /// <summary>
         /// Order matters: own values are evaluated before children refresh, since children read the
-        /// parent's values.
+        /// parent's values. The keys are the element's own and those of its active classes.
         /// </summary>
         public virtual void refreshRenderValues()
         {
-            foreach(string key in formulas.Keys)
+            foreach(string key in formulas.Keys.Union(activeClasses.Where(classes.ContainsKey).SelectMany(c => classes[c].Keys)))
                 evaluateRenderValue(key);
 
             x = tryGetValue("x", defaultX);
