@@ -94,10 +94,14 @@ namespace Arcade
         public event EventHandler Closed;
         private void OnClosed(String result)
         {
-            // Removes the box from the renderer and input handling before notifying listeners, so
-            // Closed handlers run after the box is already gone.
+            // Removes the box from the renderer and input handling, its buttons' handlers and its
+            // pending timeout before notifying listeners, so Closed handlers run after the box is
+            // already gone.
             RemoveFromRenderer(this);
             unregisterInputs();
+            foreach (DialogBox child in children)
+                child.unregisterInputs();
+            displayTimer?.Dispose();
             if (Closed != null)
             {
                 Closed(this, new DialogBoxResult(result));
@@ -225,8 +229,8 @@ namespace Arcade
             BorderColor = DialogBox.Default.BorderColor;
             BackgroundColor = DialogBox.Default.BackgroundColor;
             Anchor = DialogBox.Default.Anchor;
-            // Every instance registers input handlers, including buttons made by addButton. Only
-            // the top-level box unregisters its own handlers when it closes.
+            // Every instance registers input handlers, including buttons made by addButton. The
+            // top-level box unregisters its own and its buttons' handlers when it closes.
             registerInputs();
         }
 
