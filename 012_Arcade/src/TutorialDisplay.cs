@@ -33,7 +33,21 @@ namespace Arcade
         private const int STATIC_IMAGE_DELAY = 5000;
         public enum TutorialTypes { MANUAL, SLIDESHOW };
 
-        public TutorialTypes TutorialType { get; set; }
+        private TutorialTypes tutorialType;
+        /// <summary>
+        /// The constructor has already shown the first image, so turning on the slideshow starts
+        /// that image's timer too.
+        /// </summary>
+        public TutorialTypes TutorialType
+        {
+            get { return tutorialType; }
+            set
+            {
+                tutorialType = value;
+                if (value == TutorialTypes.SLIDESHOW)
+                    lockImages(() => animationFinished?.Start());
+            }
+        }
 
         #region Events
 
