@@ -278,12 +278,12 @@ namespace Arcade
 
             float iconY = (Height - iconSize.Height - borderWidth) / 2;
 
-            D2DDraw.drawBitmap(iconName, new RectangleF(Width - positionSize.Width - (iconSize.Width * 4) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
+            D2DDraw.drawBitmap(iconName, new RectangleF(Location.X + Width - positionSize.Width - (iconSize.Width * 4) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
             // This is the volume gauge, a 3-pixel vertical line in the slot 3.25 icon widths left
             // of the time. It starts at the icon's bottom edge and rises by Volume times the icon
             // height. With Height 40 the icon is 32, so Volume 0.25 draws a line 8 high and Volume
             // 1 fills the full icon height.
-            D2DDraw.drawLine(new PointF(Width - positionSize.Width - (iconSize.Width * 3.25f) - borderWidth*2, Location.Y + iconY + iconSize.Height), new PointF(Width - positionSize.Width - (iconSize.Width * 3.25f) - borderWidth*2, Location.Y + iconY + iconSize.Height * (float)(1 - Player.MediaPlayer.Volume)), 0, 0.7f, 1, 1, 3);
+            D2DDraw.drawLine(new PointF(Location.X + Width - positionSize.Width - (iconSize.Width * 3.25f) - borderWidth*2, Location.Y + iconY + iconSize.Height), new PointF(Location.X + Width - positionSize.Width - (iconSize.Width * 3.25f) - borderWidth*2, Location.Y + iconY + iconSize.Height * (float)(1 - Player.MediaPlayer.Volume)), 0, 0.7f, 1, 1, 3);
 
             if (Player.MediaPlayer.CurrentPlaylist.Shuffle == true)
 			{
@@ -293,7 +293,7 @@ namespace Arcade
 			{
                 iconName = icons["shuffleOff"];
             }
-            D2DDraw.drawBitmap(iconName, new RectangleF(Width - positionSize.Width - (iconSize.Width * 3) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
+            D2DDraw.drawBitmap(iconName, new RectangleF(Location.X + Width - positionSize.Width - (iconSize.Width * 3) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
 
             if(Player.MediaPlayer.CurrentPlaylist.Repeat == true) 
 			{
@@ -303,7 +303,7 @@ namespace Arcade
 			{
                 iconName = icons["repeatOff"];
             }
-            D2DDraw.drawBitmap(iconName, new RectangleF(Width - positionSize.Width - (iconSize.Width * 2) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
+            D2DDraw.drawBitmap(iconName, new RectangleF(Location.X + Width - positionSize.Width - (iconSize.Width * 2) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
 
             if(Player.MediaPlayer.Status == SongStatus.Pause) 
 			{
@@ -313,7 +313,7 @@ namespace Arcade
 			{
                 iconName = icons["pause"];
             }
-            D2DDraw.drawBitmap(iconName, new RectangleF(Width - positionSize.Width - (iconSize.Width) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
+            D2DDraw.drawBitmap(iconName, new RectangleF(Location.X + Width - positionSize.Width - (iconSize.Width) - borderWidth*2, Location.Y + iconY, iconSize.Width, iconSize.Height));
 
             // The title is re-read on every render, so the display stays current even when
             // updateTrackInfo is not wired to a track-change event.
