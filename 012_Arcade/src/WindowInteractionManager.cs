@@ -100,23 +100,27 @@ namespace Arcade
         }
 
         private bool eventsRegisterd = false;
+        private List<InputEventManager.ManagedEventHandler> inputEvents = new List<InputEventManager.ManagedEventHandler>();
         private void registerInputEvents()
         {
             if (eventsRegisterd) { return; }
 
             eventsRegisterd = true;
 
-            InputEventManager.registerEvent(mouseDown, "lButton", InputEventManager.InputState.DOWN, InputEventManager.FILTER.MOUSE_NC);
-            InputEventManager.registerEvent(mouseDown, "rButton", InputEventManager.InputState.DOWN, InputEventManager.FILTER.MOUSE_MIDDLE);
-            InputEventManager.registerEvent(mouseDown, "mButton", InputEventManager.InputState.DOWN, InputEventManager.FILTER.MOUSE_MIDDLE);
+            inputEvents.Add(InputEventManager.registerEvent(mouseDown, "lButton", InputEventManager.InputState.DOWN, InputEventManager.FILTER.MOUSE_NC));
+            inputEvents.Add(InputEventManager.registerEvent(mouseDown, "rButton", InputEventManager.InputState.DOWN, InputEventManager.FILTER.MOUSE_MIDDLE));
+            inputEvents.Add(InputEventManager.registerEvent(mouseDown, "mButton", InputEventManager.InputState.DOWN, InputEventManager.FILTER.MOUSE_MIDDLE));
         }
         /// <summary>
-        /// Only the flag is cleared; the handlers registered earlier stay with InputEventManager.
+        /// Takes the handlers registered earlier out of InputEventManager.
         /// </summary>
         private void deregisterInputEvents()
         {
             if (!eventsRegisterd) { return; }
             eventsRegisterd = false;
+            foreach (InputEventManager.ManagedEventHandler inputEvent in inputEvents)
+                InputEventManager.unregisterEvent(inputEvent);
+            inputEvents.Clear();
         }
 
         public static void Stop()
