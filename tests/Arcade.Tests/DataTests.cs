@@ -42,6 +42,32 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void ControlsWithoutATargetHeightLeaveTheGlobalScaleFinite()
+		{
+			new ControlsWindow() { MaxWidth = 300 };
+			Assert.False(float.IsInfinity(Standard.GlobalScale) || float.IsNaN(Standard.GlobalScale), "global scale " + Standard.GlobalScale);
+		}
+
+		[Fact]
+		public void ControlsAreSpacedByThePaddingValueAtAnyScale()
+		{
+			float globalScale = Standard.GlobalScale;
+			try
+			{
+				ControlsWindow controls = new ControlsWindow() { TargetHeight = 50 };
+				controls.Location = new System.Drawing.PointF(320, 480);
+				var panels = TestFrontEnd.field<System.Collections.Generic.List<Standard>>(controls, "visibleControls");
+				Assert.True(panels.Count > 1 && controls.Scale != 1, panels.Count + " panels at scale " + controls.Scale);
+				Assert.Equal(controls.padding_value, panels[0].Location.X - (320 - controls.Width / 2), 3);
+				Assert.Equal(controls.padding_value, panels[1].Location.X - panels[0].Location.X - panels[0].Width, 3);
+			}
+			finally
+			{
+				Standard.GlobalScale = globalScale;
+			}
+		}
+
+		[Fact]
 		public void SelectionWindowFromTheShippedViewsMovesItsHighlight()
 		{
 			DxVisualElement.loadClassFromFile("themes/highlight.xml");
@@ -59,6 +85,39 @@ namespace Arcade.Tests
 			Assert.Equal(0.9f, rows[1].tryGetValue("r", 0f));
 			Assert.Equal(0.2f, rows[0].tryGetValue("r", 0f));
 			Assert.True(rows[1].clipRectangle.Y > rows[0].clipRectangle.Y);
+		}
+
+		[Fact]
+		public void SelectionsGivenToTheConstructorGetTheirRows()
+		{
+			DxVisualElement.loadClassFromFile("themes/highlight.xml");
+			SelectionWindow window = new SelectionWindow("Settings", new iWindow[] { new SelectionWindow("Classic", null, 0), new SelectionWindow("Neon", null, 0) }, 1);
+			var rows = window.MainElement.children.Where(c => c.formulas.ContainsKey("index")).ToList();
+			Assert.Equal(new[] { "Classic", "Neon" }, rows.Select(r => r.tryGetValue("text", "")));
+			Assert.Contains("highlight", rows[1].activeClasses);
+			Assert.DoesNotContain("highlight", rows[0].activeClasses);
+
+			window.inputEvent(WindowInputs.DOWN);
+			Assert.Contains("highlight", rows[0].activeClasses);
+			Assert.DoesNotContain("highlight", rows[1].activeClasses);
+		}
+
+		[Fact]
+		public void AClassSetsAKeyTheElementHasNoFormulaFor()
+		{
+			DxVisualElement.classes["raised"] = new System.Collections.Generic.Dictionary<string, object> { { "depthOffset", "3 * 2" } };
+			DxVisualElement element = new DxVisualElement(null);
+			element.applyClass("raised");
+			Assert.Equal(6f, element.tryGetValue("depthOffset", 0f));
+		}
+
+		[Fact]
+		public void QuotesAndBackslashesInTitlesAndLabelsShowAsWritten()
+		{
+			SelectionWindow window = new SelectionWindow("Dad's \\ games", null, 0);
+			window.addSelctionWindow(new SelectionWindow("Bob's", null, 0));
+			Assert.Equal("Dad's \\ games", window.MainElement.tryGetValue("text", ""));
+			Assert.Equal("Bob's", window.MainElement.children.Single(c => c.formulas.ContainsKey("index")).tryGetValue("text", ""));
 		}
 	}
 }
