@@ -82,6 +82,29 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void AClosedBoxTakesItsButtonsHandlersAlong()
+		{
+			DialogBox selection = DialogBox.CreateSelectionBox("Choose", "text", 0, "One", "Two");
+			var buttonHandlers = field<List<DialogBox>>(selection, "children").SelectMany(button => field<List<InputEventManager.ManagedEventHandler>>(button, "inputEvents")).ToList();
+			Assert.NotEmpty(buttonHandlers);
+			selection.Close();
+			var handlers = (List<InputEventManager.ManagedEventHandler>)typeof(InputEventManager).GetField("handlers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			lock (handlers)
+				Assert.Empty(handlers.Intersect(buttonHandlers));
+		}
+
+		[Fact]
+		public void ABoxClosedBeforeItsTimeoutClosesOnce()
+		{
+			int closed = 0;
+			DialogBox notification = DialogBox.CreateNotification("Note", "text", 300);
+			notification.Closed += (o, e) => closed++;
+			notification.Close();
+			System.Threading.Thread.Sleep(800);
+			Assert.Equal(1, closed);
+		}
+
+		[Fact]
 		public void TheEulaPagesAndIsRememberedOnceAccepted()
 		{
 			frontEnd.Settings.getElements("eula").First().setAttribute("accepted", "false");
@@ -131,6 +154,22 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void ASlideshowTutorialMovesOnByItself()
+		{
+			TutorialDisplay tutorial = new TutorialDisplay() { TutorialType = TutorialDisplay.TutorialTypes.SLIDESHOW };
+			try
+			{
+				string first = field<LinkedListNode<string>>(tutorial, "currentImage").Value;
+				Assert.True(waitFor(() => field<LinkedListNode<string>>(tutorial, "currentImage")?.Value != first));
+			}
+			finally
+			{
+				tutorial.stop();
+				tutorial.unregisterInputs();
+			}
+		}
+
+		[Fact]
 		public void CreditsScrollTheirRowsAndCloseWhenComplete()
 		{
 			select(frontEnd, "Credits");
@@ -163,6 +202,18 @@ namespace Arcade.Tests
 			Assert.Equal(MusicPlayer.SongStatus.Pause, Player.MediaPlayer.Status);
 			Cabinet.press(Keys.P);
 			Assert.Equal(MusicPlayer.SongStatus.Play, Player.MediaPlayer.Status);
+		}
+
+		[Fact]
+		public void TheMusicBarsIconsStayOnTheBarWhereverItIsPlaced()
+		{
+			MusicPlayerDisplay bar = new MusicPlayerDisplay(300, 40) { Location = new PointF(300, 100), FontSize = 1 };
+			using (Bitmap frame = TestScreen.Frame(bar.Render))
+			{
+				Func<int, int, int> icons = (from, to) => Enumerable.Range(from, to - from).Sum(x => Enumerable.Range(100, 40).Count(y => frame.GetPixel(x, y).ToArgb() == Color.FromArgb(160, 160, 160).ToArgb()));
+				Assert.Equal(0, icons(0, 300));
+				Assert.True(icons(300, 600) > 4 * 30 * 30, "icon pixels on the bar: " + icons(300, 600));
+			}
 		}
 
 		static DXTestWindow dxTest;
