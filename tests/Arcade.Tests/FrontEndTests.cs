@@ -133,6 +133,31 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void ASelectionThatComesBackBeforeTheSwapShowsItsOwnImage()
+		{
+			AnimatedImage image = new AnimatedImage();
+			image.changeImage("data/frontend/machine.png");
+			image.useNewImage();
+			image.changeImage("data/frontend/snaps/pacrat.png");
+			image.changeImage("data/frontend/machine.png");
+			image.useNewImage();
+			Assert.Equal("data/frontend/machine.png", field<string>(image, "fileName"));
+			Assert.Equal(new Size(30, 20), image.AnimatedBuffer.Size);
+		}
+
+		[Fact]
+		public void DisposingAnAnimatedImageStopsItsFrameTimer()
+		{
+			AnimatedImage image = new AnimatedImage();
+			image.changeImage("data/frontend/snaps/Galaxy Run (1982).gif");
+			image.useNewImage();
+			HighResTimer frameChange = field<HighResTimer>(image, "frameChange");
+			Assert.True(frameChange.IsEnabled);
+			image.Dispose();
+			Assert.False(frameChange.IsEnabled);
+		}
+
+		[Fact]
 		public void AMachineWithoutAScreenshotAreaKeepsTheFramesComing()
 		{
 			int frames = 0;
