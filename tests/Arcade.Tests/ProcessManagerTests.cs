@@ -59,6 +59,26 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void StatusLeavesOutAProcessThatExitedBeforeItWasTakenOut()
+		{
+			// The caller's exit handler runs before the one that takes the process out of the list.
+			ManualResetEventSlim exited = new ManualResetEventSlim(), release = new ManualResetEventSlim();
+			int id;
+			Assert.True(ProcessManager.startProcess("/bin/true", out id, "", "", (o, e) => { exited.Set(); release.Wait(); }));
+			try
+			{
+				Assert.True(exited.Wait(5000));
+				var status = System.Threading.Tasks.Task.Run(() => ProcessManager.status());
+				Assert.True(status.Wait(5000));
+				Assert.DoesNotContain(" /bin/true ", status.Result);
+			}
+			finally
+			{
+				release.Set();
+			}
+		}
+
+		[Fact]
 		public void StopByNameAndStopAllStarted()
 		{
 			string name = "arcsl" + Guid.NewGuid().ToString("N").Substring(0, 8);
