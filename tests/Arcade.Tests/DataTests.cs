@@ -88,6 +88,8 @@ namespace Arcade.Tests
 		[Fact]
 		public void ControlsAreSpacedByThePaddingValueAtAnyScale()
 		{
+			// The players whose panels are laid out come with the front end.
+			TestFrontEnd.Get();
 			float globalScale = Standard.GlobalScale;
 			try
 			{
