@@ -76,7 +76,7 @@ namespace Arcade
 			renderTimer = new HighResTimer(33);
 			renderTimer.Elapsed += renderFrame;
 			renderTimer.Start();
-			// Closing the window stops the timer (after a frame under way), then releases what it drew with.
+			// Closing the window stops the timer, then releases what it drew with.
 			Disposed += (o, e) => { renderTimer.Stop(); renderTarget.Dispose(); swapChain.Dispose(); device.Dispose(); factory.Dispose(); };
 		}
 

@@ -24,7 +24,7 @@ namespace Arcade
             mainElement = DxVisualElement.fromFile("themes/window.xml");
             // The title is wrapped in quotes, its backslashes and quotes escaped, so the expression
             // evaluator reads it as a string literal.
-            mainElement?.setFormula("text", "'" + this.title?.Replace("\\", "\\\\").Replace("'", "\\'") + "'");
+            mainElement?.setFormula("text", literal(this.title));
             parentElement = DxVisualElement.rootElement;
 
             // Each selection given here gets its visual, labelled as addSelctionWindow labels one;
@@ -41,10 +41,19 @@ namespace Arcade
             }
         }
 
+        /// <summary>
+        /// The text as the expression evaluator's string literal: quoted, its backslashes and
+        /// quotes escaped.
+        /// </summary>
+        public static string literal(string text)
+        {
+            return "'" + text?.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+        }
+
         public void addSelectionVisual(string text, int index)
         {
             DxVisualElement selection = DxVisualElement.fromFile("themes/selection.xml", parent: mainElement);
-            selection.setFormula("text", "'" + text?.Replace("\\", "\\\\").Replace("'", "\\'") + "'");
+            selection.setFormula("text", literal(text));
             selection.setFormula("index", index.ToString());
 
             selectionVisuals.Add(selection);

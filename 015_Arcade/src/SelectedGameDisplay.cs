@@ -265,7 +265,7 @@ namespace Arcade
     //! IDisposable method
     public void Dispose()
     {
-      // The frame timer stops first, so no tick waits on a disposed semaphore. Semaphores are
+      // The frame timer stops first, so no further tick waits on a disposed semaphore. Semaphores are
       // disposed before the bitmaps; no other member is used after Dispose.
       frameChange.Stop();
       imageLock?.Dispose();

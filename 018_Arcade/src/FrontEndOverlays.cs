@@ -68,7 +68,7 @@ namespace Arcade
 				this.frontEnd = frontEnd;
 				this.themeKey = themeKey;
 				MainElement = new DxVisualElement(null);
-				MainElement.setFormula("text", "'" + Path.GetFileNameWithoutExtension(themeKey).Replace("\\", "\\\\").Replace("'", "\\'") + "'");
+				MainElement.setFormula("text", SelectionWindow.literal(Path.GetFileNameWithoutExtension(themeKey)));
 			}
 
 			public DxVisualElement MainElement { get; private set; }

@@ -19,7 +19,6 @@ struct timer {
 	int id;
 	int delay;
 	volatile int running;
-	pthread_mutex_t ticking; /* held while the callback runs */
 	TimerCallback callback;
 	void *user;
 	pthread_t thread;
@@ -61,15 +60,12 @@ static void *timer_loop(void *arg)
 		while (clock_nanosleep(CLOCK_MONOTONIC, TIMER_ABSTIME, &next, NULL) == EINTR
 		       && !(shutting_down != NULL && shutting_down()))
 			;
-		pthread_mutex_lock(&t->ticking);
 		if (shutting_down != NULL && shutting_down())
 			t->running = 0;
 		if (t->running) {
 			t->callback(t->id, 0, t->user, 0, 0);
 		}
-		pthread_mutex_unlock(&t->ticking);
 	}
-	pthread_mutex_destroy(&t->ticking);
 	free(t);
 	return NULL;
 }
@@ -85,7 +81,6 @@ int timeSetEvent(int delay, int resolution, TimerCallback callback, void *user, 
 	t->callback = callback;
 	t->user = user;
 	t->running = 1;
-	pthread_mutex_init(&t->ticking, NULL);
 	pthread_mutex_lock(&timers_lock);
 	t->id = next_id++;
 	t->next = timers;
@@ -93,7 +88,6 @@ int timeSetEvent(int delay, int resolution, TimerCallback callback, void *user, 
 	pthread_mutex_unlock(&timers_lock);
 	if (pthread_create(&t->thread, NULL, timer_loop, t) != 0) {
 		timeKillEvent(t->id);
-		pthread_mutex_destroy(&t->ticking);
 		free(t);
 		return 0;
 	}
@@ -115,16 +109,10 @@ int timeKillEvent(int id)
 	pthread_mutex_unlock(&timers_lock);
 	if (t == NULL)
 		return 97; /* MMSYSERR_INVALPARAM */
-	/* Once this returns the callback is not running and is not called again (its delegate may
-	 * be collected); a callback that kills its own timer just ends the loop. The thread then
-	 * frees the record. */
-	if (pthread_equal(pthread_self(), t->thread)) {
-		t->running = 0;
-	} else {
-		pthread_mutex_lock(&t->ticking);
-		t->running = 0;
-		pthread_mutex_unlock(&t->ticking);
-	}
+	/* As on Windows without TIME_KILL_SYNCHRONOUS, a callback under way is not waited for (the
+	 * caller may hold a lock that it waits on); the thread makes no further callback, ends its
+	 * loop and frees the record. */
+	t->running = 0;
 	return 0;
 }
 

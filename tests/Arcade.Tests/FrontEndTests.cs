@@ -214,6 +214,21 @@ namespace Arcade.Tests
 		}
 
 		[Fact]
+		public void StoppingTheFramesWhileAFrameWaitsForTheImageDoesNotHang()
+		{
+			AnimatedImage image = new AnimatedImage();
+			image.changeImage("data/frontend/snaps/Galaxy Run (1982).gif");
+			image.useNewImage();
+			// Held as useNewImage holds it when it stops the frames; a frame tick then waits for it.
+			System.Threading.Semaphore imageLock = field<System.Threading.Semaphore>(image, "imageLock");
+			imageLock.WaitOne();
+			System.Threading.Thread.Sleep(150);
+			bool stopped = System.Threading.Tasks.Task.Run(() => image.stop(null, EventArgs.Empty)).Wait(2000);
+			imageLock.Release();
+			Assert.True(stopped, "stopping the frames waited for the frame that waits for the image");
+		}
+
+		[Fact]
 		public void AMachineWithoutAScreenshotAreaKeepsTheFramesComing()
 		{
 			int frames = 0;
